@@ -380,9 +380,9 @@ public class BoardActionAnyMatches : IBoardAction
 
         for (int i = 0; i < options.Count; i++)
         {
-            // Only Swap options are merged. This method creates Mix and Switch options only, so
-            // these all pass straight through in the order they were found.
-            if (options[i].matchType != Option.MatchType.Swap)
+            // Only Switch options are merged: the same swap found by several patterns becomes one
+            // option whose match count grows; Mix options pass straight through.
+            if (options[i].matchType != Option.MatchType.Switch)
             {
                 aggregatedMoves.Add(options[i]);
                 continue;

@@ -1145,10 +1145,10 @@ public class BoardActionDrop : IBoardAction
 								cell.actionDelay = 0.1f * ServerData.timeM;
 								this.state.SetCell(x, y, z, cell);
 							}
-							// The piece value minus 15 encodes the position of its spawner, which
-							// is reactivated when the piece exits. For example, value 20 on a 9 by
-							// 9 board gives (0, 5).
-							int num6 = Mathf.Max(0, (cell.value - 15) / this.state.width);
+							// The piece value minus 15 encodes the position of its spawner (x times
+							// height plus y, as ActivateSpawner wrote it), which is reactivated when
+							// the piece exits. For example, value 20 on a 9 by 9 board gives (0, 5).
+							int num6 = Mathf.Max(0, (cell.value - 15) / this.state.height);
 							int num7 = Mathf.Max(0, (cell.value - 15) % this.state.height);
 							Cell cell20 = this.state.GetCell(num6, num7, 0);
 							if (cell20.blockType == BlockType.Spawner)

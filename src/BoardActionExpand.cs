@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Database;
 
 /// <summary>
 /// Spreads growing obstacles by one step: at most one new piece per call, bubblegum taking
@@ -264,9 +263,8 @@ public class BoardActionExpand : IBoardAction
                 Cell iceCell = state.GetCell(i, j, z);
                 if (iceCell.blockType == BlockType.ExpandingIce)
                 {
-                    // This tests the layer-0 cell, not the ice cell, so the ice flag only changes
-                    // when layer 0 is exploding.
-                    if (get.IsExploding())
+                    // Ice that is breaking on this step stops ice spreading for the call.
+                    if (iceCell.IsExploding())
                     {
                         state.expandIce = false;
                     }

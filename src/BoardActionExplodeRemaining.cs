@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Database;
 
 /// <summary>
 /// At level end, sets off every idle striped piece, bomb and super candy in random order, one after

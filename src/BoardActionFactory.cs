@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using UnityEngine;
-using Database;
 
 /// <summary>
 /// Turns a board command into the action that carries it out.
@@ -33,15 +32,15 @@ public class BoardActionFactory
 		switch (boardCommand.commandType)
 		{
 		case BoardCommandType.Move:
-			// Each cast uses `as`, so a command whose type field does not match its class is
-			// passed on as null.
-			return new BoardActionMove(boardCommand as BoardCommandMove);
+			// Value-type commands are unboxed with a cast, which throws if the class does not match
+			// the type field; class commands use `as` and are passed on as null.
+			return new BoardActionMove((BoardCommandMove)boardCommand);
 
 		case BoardCommandType.Rotate:
-			return new BoardActionRotate(boardCommand as BoardCommandRotate);
+			return new BoardActionRotate((BoardCommandRotate)boardCommand);
 
 		case BoardCommandType.Drop:
-			return new BoardActionDrop(boardCommand as BoardCommandDrop);
+			return new BoardActionDrop((BoardCommandDrop)boardCommand);
 
 		case BoardCommandType.Match:
 			return new BoardActionMatch3(boardCommand as BoardCommandMatch);
@@ -50,16 +49,16 @@ public class BoardActionFactory
 			return new BoardActionPop(boardCommand as BoardCommandPop);
 
 		case BoardCommandType.Mix:
-			return new BoardActionMix(boardCommand as BoardCommandMix);
+			return new BoardActionMix((BoardCommandMix)boardCommand);
 
 		case BoardCommandType.Randomize:
 			return new BoardActionRandomize(boardCommand as BoardCommandRandomize);
 
 		case BoardCommandType.Switch:
-			return new BoardActionSwitch(boardCommand as BoardCommandSwitch);
+			return new BoardActionSwitch((BoardCommandSwitch)boardCommand);
 
 		case BoardCommandType.Over:
-			return new BoardActionOver(boardCommand as BoardCommandOver);
+			return new BoardActionOver((BoardCommandOver)boardCommand);
 
 		case BoardCommandType.AnyMatches:
 			return new BoardActionAnyMatches(boardCommand as BoardCommandAnyMatches);
@@ -68,16 +67,16 @@ public class BoardActionFactory
 			return new BoardActionReshuffle(boardCommand as BoardCommandReshuffle);
 
 		case BoardCommandType.AddBonus:
-			return new BoardActionAddBonus(boardCommand as BoardCommandAddBonus);
+			return new BoardActionAddBonus((BoardCommandAddBonus)boardCommand);
 
 		case BoardCommandType.ExplodeRemaining:
-			return new BoardActionExplodeRemaining(boardCommand as BoardCommandExplodeRemaining);
+			return new BoardActionExplodeRemaining((BoardCommandExplodeRemaining)boardCommand);
 
 		case BoardCommandType.Expand:
-			return new BoardActionExpand(boardCommand as BoardCommandExpand);
+			return new BoardActionExpand((BoardCommandExpand)boardCommand);
 
         case BoardCommandType.ActivateBooster:
-            return new BoardActionActivateBooster(boardCommand as BoardCommandActivateBooster);
+            return new BoardActionActivateBooster((BoardCommandActivateBooster)boardCommand);
                
 		// Dummy commands have no action on purpose. The caller must accept null.
 		case BoardCommandType.Dummy:

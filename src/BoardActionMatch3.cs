@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Database;
 
 /// <summary>
 /// Finds groups of matching pieces on layer 1, clears them, and makes special pieces from larger or
@@ -445,7 +444,7 @@ public class BoardActionMatch3 : IBoardAction
 								
                                 newBonus2.id = CellIdGenerator.GetId();
 
-                                state.SetCell(bonusOther, newBonus2);
+                                state.SetCell(pos, newBonus2);
 
                                 command.bonusPieces.Add(bonusOther);
                             }

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Database;
 
 /// <summary>
 /// Resolves a swap where both pieces are special, working on a copy of the state.

@@ -304,7 +304,7 @@ public class BoardActionPop : IBoardAction {
 
 	/// <summary>
 	/// Sizes 9+ give Big and 7–8 give Bomb; for 5–6 the wider axis decides. A group spanning 3 in x
-	/// and 1 in y gives Vertical.
+	/// and 1 in y gives Horizontal.
 	/// </summary>
 	GroupShape GetGroupShape( List<int> group ) {
 		if ( group.Count >= 9 ) {
@@ -336,9 +336,9 @@ public class BoardActionPop : IBoardAction {
 		}
 		
 		if ( maxX - minX > maxY - minY ) {
-			return GroupShape.Vertical;
-		} else if ( maxX - minX < maxY - minY ) {
 			return GroupShape.Horizontal;
+		} else if ( maxX - minX < maxY - minY ) {
+			return GroupShape.Vertical;
 		} else {
 			return GroupShape.Even;
 		}

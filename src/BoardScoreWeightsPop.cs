@@ -31,7 +31,7 @@ public class BoardScoreWeightsPop : BoardScoreWeights {
 		}
 
 		if (state.goal.GoalContains (BlockType.Coconut)) {
-			CellBlock block = state.goal.GetGoalElement (BlockType.Coconut, Colors.RandomColor);
+			GoalElement block = state.goal.GetGoalElement (BlockType.Coconut, Colors.RandomColor);
 			// The large Coconut weight applies only while that goal element is still open.
 			if (!block.completed){
 				Add (BoardFeature.Coconut, 100.0f);

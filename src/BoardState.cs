@@ -70,7 +70,7 @@ public struct BoardState{
 	private List<Int3> neighbors;
 
 #region Index to Position Conversion
-	public int CellIndex(int x, int y, int z){
+	public int CellIndex(int x, int y, int z = (int)GridLayers.Normal){
 		// Layers are stored one after another, each laid out row by row. On an 8x9 board, (3,2,1)
 		// maps to 1*72 + 2*8 + 3 = 91.
 		var index = (z*height*width) + (y*width) + x;
@@ -274,7 +274,7 @@ public struct BoardState{
 	public bool InBounds(int i){
 		return InBounds(IndexToPosition(i));
 	}
-	public bool InBounds(int x, int y, int z){
+	public bool InBounds(int x, int y, int z = (int)GridLayers.Normal){
 		// Clamp is used as a range test: a value is in bounds only when clamping leaves it
 		// unchanged, so the inclusive range is 0..width-1.
 		if(Mathf.Clamp(x,0,width-1) != x){
@@ -536,7 +536,7 @@ public struct BoardState{
 		this.PlaySound(SoundEvent.LineExplode, 1, delay);
 	}
 	
-	public void ExplodeBomb(int x, int y, int n, float delayF, bool square){
+	public void ExplodeBomb(int x, int y, int n, float delayF, bool square = true){
 		ExplodeBomb(x,y,n,delayF,square,false);
 	}
 	
@@ -967,7 +967,7 @@ public struct BoardState{
 		}
 	}
 
-    public void ExplodeCell(int i, float delay, CellActionType explosionActionType) {
+    public void ExplodeCell(int i, float delay, CellActionType explosionActionType = CellActionType.ExplodeMatch) {
 		ExplodeCell ( i, delay, explosionActionType, -1 );
     }
 

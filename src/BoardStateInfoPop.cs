@@ -69,7 +69,7 @@ public class BoardStateInfoPop : BoardStateInfo {
 						Add (BoardFeature.ReadyToMatchExtraSteps);
 					}
 				}
-				Int3[] neighbourPositions = state.GetNeighbors (state.IndexToPosition (cageIndex));
+				List<Int3> neighbourPositions = state.GetNeighbors (state.IndexToPosition (cageIndex));
 				foreach (Int3 n in neighbourPositions) {
 					QQQ.Add (state.CellIndex (n));
 				}

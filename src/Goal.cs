@@ -240,7 +240,7 @@ public struct Goal
 	};
 
 	/// <summary>
-	/// Every branch returns false, so callers reading this always get false whatever the goals are.
+	/// A level with no jelly, pizza, duck, bunny or colour goal is played for score.
 	/// </summary>
 	public bool isScoreLevel
     {
@@ -252,7 +252,7 @@ public struct Goal
                 return false;
             if (isColorGoalsLevel)
                 return false;
-            return false;
+            return true;
         }
     }
 

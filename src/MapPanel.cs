@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections;
 using System.IO;
 
-using Mappings;
 
 using UnityEngine;
 using UnityEngine.UI;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
-using Mappings;
 
 /// <summary>
 /// One map world. Its heavy art prefab is loaded on demand when the world enters the live window

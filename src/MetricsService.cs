@@ -98,7 +98,7 @@ public class UAMetricsService : MetricsServiceBase{
         if (UserManager.instance.me == null)
             return;
 
-        Gender gender = UserManager.instance.me.gender;
+        Gender gender = (Gender)System.Enum.Parse(typeof(Gender), UserManager.instance.me.gender.ToString());
         // Unknown gender and a birth year of zero or less are left unset rather than reported.
         if (gender != Gender.Unknown)
             Analytics.SetUserGender(gender);

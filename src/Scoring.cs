@@ -25,7 +25,7 @@ public class Scoring
     protected static int EXPANDING_ICE_EXPLODE_SCORE = 1;//ice lvl2
     protected static int SUSHI_SCORE = 1;                //sushi
 
-    public int GetScore(Cell cell, int matchCount) {
+    public int GetScore(Cell cell, int matchCount = 1) {
         int score = 0;
 
         // A match count below 1 is raised to 1; it has no further effect on the result here.

@@ -128,7 +128,7 @@ public class TouchMatchSwipeControls: BoardControl {
                         return;
                     }
 
-                    if (Game.instance.activeBooster == Booster.VerticalStripes)
+                    if (Game.instance.activeBooster == Booster.BoosterType.Cross)
                     {
                         descriptor.CreateVerticalStripeEffect();
                         descriptor.CreateHorzontalStripeEffect();

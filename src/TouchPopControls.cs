@@ -183,7 +183,7 @@ public class TouchPopControls : BoardControl {
 					return;
 				}
 
-				if (Game.instance.activeBooster == SpecialType.Striped)
+				if (Game.instance.activeBooster == Booster.BoosterType.Cross)
 				{
 					descriptor.CreateVerticalStripeEffect(Vector3.zero);
 					descriptor.CreateHorzontalStripeEffect(Vector3.zero);

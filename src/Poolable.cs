@@ -1,0 +1,43 @@
+using System;
+using UnityEngine;
+
+/// <summary>
+/// Base of the objects kept in pools (cell visuals and effects): an object wakes in its pooled,
+/// hidden state, is handed out by its pool, and goes back through onDispose when it dies. An
+/// object marked not poolable is destroyed instead.
+/// </summary>
+public class Poolable : MonoBehaviour
+{
+    /// <summary>False for objects that can't be reused (letters, connected pieces).</summary>
+    public bool poolable = true;
+    /// <summary>Set by the pool: takes the object back.</summary>
+    public Action<Poolable> onDispose;
+
+    void Awake()
+    {
+        BaseAwake();
+    }
+
+    protected void BaseAwake()
+    {
+        InitInPool();
+    }
+
+    /// <summary>Puts the object in its pooled state; effects simply switch off.</summary>
+    public virtual void InitInPool()
+    {
+        gameObject.SetActive(false);
+    }
+
+    /// <summary>The end of a use: back to the pool, or destroyed when not poolable.</summary>
+    protected void BaseDie()
+    {
+        if (!poolable)
+        {
+            Destroy(gameObject);
+            return;
+        }
+        InitInPool();
+        if (onDispose != null) onDispose(this);
+    }
+}

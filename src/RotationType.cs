@@ -1,0 +1,9 @@
+/// <summary>
+/// A quarter turn of the board (or none), as the rotate controls, hints and tutorials name it.
+/// </summary>
+public enum RotationType
+{
+    None,
+    Clockwise,
+    CounterClockwise
+}

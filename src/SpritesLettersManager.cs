@@ -1,0 +1,43 @@
+using UnityEngine;
+
+/// <summary>
+/// The letter sprites of the word of the day: a full and an empty sprite per letter A-Z, assigned
+/// in the scene or loaded from Resources/Sprites/Letters ("Full_A", "Empty_A").
+/// </summary>
+public class SpritesLettersManager : MonoBehaviour
+{
+    static SpritesLettersManager instance;
+
+    public Sprite[] fullLetters = new Sprite[26];
+    public Sprite[] emptyLetters = new Sprite[26];
+
+    public static SpritesLettersManager GetInstance()
+    {
+        if (instance == null) instance = FindObjectOfType<SpritesLettersManager>();
+        if (instance == null)
+        {
+            GameObject go = new GameObject("SpritesLettersManager");
+            DontDestroyOnLoad(go);
+            instance = go.AddComponent<SpritesLettersManager>();
+        }
+        return instance;
+    }
+
+    public Sprite GetFull(char letter)
+    {
+        return Get(fullLetters, "Full_", letter);
+    }
+
+    public Sprite GetEmpty(char letter)
+    {
+        return Get(emptyLetters, "Empty_", letter);
+    }
+
+    static Sprite Get(Sprite[] sprites, string prefix, char letter)
+    {
+        int index = char.ToUpper(letter) - 'A';
+        if (index < 0 || index >= sprites.Length) return null;
+        if (sprites[index] == null) sprites[index] = Resources.Load<Sprite>("Sprites/Letters/" + prefix + char.ToUpper(letter));
+        return sprites[index];
+    }
+}

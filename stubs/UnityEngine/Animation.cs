@@ -1,0 +1,50 @@
+// Stand-in for UnityEngine.Animation, AnimationState and AnimationClip: a legacy clip player that keeps its clips
+// (one AnimationState each, enumerable), records what Play started and reports isPlaying from scaled time.
+using System.Collections;
+using System.Collections.Generic;
+namespace UnityEngine
+{
+    public class AnimationClip : Object
+    {
+        public float length = 1f;
+    }
+
+    public class AnimationState
+    {
+        public string name;
+        public AnimationClip clip;
+        public float speed = 1f;
+        internal bool enabled;
+        internal float startTime;
+        /// <summary>Still running: started by Play and not yet through its clip at its speed.</summary>
+        internal bool playing { get { return enabled && clip != null && (Time.time - startTime) * speed < clip.length; } }
+    }
+
+    public class Animation : Behaviour, IEnumerable
+    {
+        List<AnimationState> states = new List<AnimationState>();   // not readonly: Instantiate copies the clips
+        /// <summary>Stand-in only: the name of the last clip Play started.</summary>
+        public string lastPlayed;
+
+        public void AddClip(AnimationClip clip, string newName)
+        {
+            states.RemoveAll(s => s.name == newName);
+            states.Add(new AnimationState { name = newName, clip = clip });
+        }
+
+        /// <summary>Starts the named clip and stops the others; false when there is no such clip.</summary>
+        public bool Play(string animation)
+        {
+            var st = states.Find(s => s.name == animation);
+            if (st == null) return false;
+            foreach (var s in states) s.enabled = false;
+            st.enabled = true;
+            st.startTime = Time.time;
+            lastPlayed = animation;
+            return true;
+        }
+        public void Stop() { foreach (var s in states) s.enabled = false; }
+        public bool isPlaying { get { return states.Exists(s => s.playing); } }
+        public IEnumerator GetEnumerator() { return states.ToArray().GetEnumerator(); }
+    }
+}
