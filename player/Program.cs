@@ -2,7 +2,7 @@
 // stand-in at Assets/Resources and a data folder, builds each scene's root objects from
 // Prefabs/Scenes/<Scene>.prefab (the loader scene first, the others on SceneManager.sceneLoaded),
 // steps frames at 1/60 s and turns typed commands into input:
-//   click NAME | tap X Y | swipe X Y DX DY | key NAME | wait SECONDS | screen | quit
+//   click NAME | tap X Y | swipe X Y DX DY | key NAME | open SCENE | wait SECONDS | screen | quit
 // In a level, X and Y are board cells (as `screen` prints them), elsewhere screen pixels.
 // Options: --data DIR (the data folder, default ./data), --game-type TYPE (the build's game type,
 // ServerData.gameType), --quiet (no engine log), and a command file (default: standard input).
@@ -16,10 +16,10 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
-static class Program
+public static class Player
 {
     const float Frame = 1f / 60f;
-    static string scene = "Loader";
+    static string scene;
 
     static int Main(string[] args)
     {
@@ -31,27 +31,39 @@ static class Program
             else if (args[i] == "--quiet") Engine.Log = TextWriter.Null;
             else commands = args[i];
         }
-        Engine.DataPath = Path.GetFullPath(data);
-        SceneManager.sceneLoaded += (loaded, mode) => BuildScene(scene = loaded.name);
-        BuildScene("Loader");
-        Step(1f);
+        Start(data);
         TextReader input = commands != null ? new StreamReader(commands) : Console.In;
         string line;
         while (!Application.quitRequested && (line = input.ReadLine()) != null)
         {
-            var words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-            if (words.Length == 0 || words[0].StartsWith("#")) continue;
+            if (line.Trim().Length == 0 || line.Trim().StartsWith("#")) continue;
             Console.WriteLine("> " + line.Trim());
-            try
-            {
-                if (!Run(words)) break;
-            }
-            catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is ArgumentException)
-            {
-                Console.WriteLine("? " + e.Message);
-            }
+            if (!Run(line)) break;
         }
         return 0;
+    }
+
+    /// <summary>Launches the game as Unity would: the loader scene, then one second of frames.</summary>
+    public static void Start(string data)
+    {
+        Engine.DataPath = Path.GetFullPath(data);
+        SceneManager.sceneLoaded += (loaded, mode) => BuildScene(scene = loaded.name);
+        BuildScene(scene = "Loader");
+        Step(1f);
+    }
+
+    /// <summary>Runs one typed command; false on quit.</summary>
+    public static bool Run(string line)
+    {
+        try
+        {
+            return Run(line.Split(' ', StringSplitOptions.RemoveEmptyEntries));
+        }
+        catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is ArgumentException)
+        {
+            Console.WriteLine("? " + e.Message);
+            return true;
+        }
     }
 
     static bool Run(string[] w)
@@ -62,10 +74,11 @@ static class Program
             case "tap": Tap(Point(w[1], w[2])); break;
             case "swipe": Swipe(Point(w[1], w[2]), float.Parse(w[3]), float.Parse(w[4])); break;
             case "key": Input.PressKey(Enum.Parse<KeyCode>(w[1])); Step(Frame * 2); break;
+            case "open": SceneManager.LoadScene(w[1]); Step(Frame * 2); break;
             case "wait": Step(float.Parse(w[1], System.Globalization.CultureInfo.InvariantCulture)); break;
             case "screen": Console.Write(Screenshot()); break;
             case "quit": return false;
-            default: Console.WriteLine("? commands: click NAME, tap X Y, swipe X Y DX DY, key NAME, wait SECONDS, screen, quit"); break;
+            default: Console.WriteLine("? commands: click NAME, tap X Y, swipe X Y DX DY, key NAME, open SCENE, wait SECONDS, screen, quit"); break;
         }
         return true;
     }
@@ -120,7 +133,7 @@ static class Program
     static void Click(string name)
     {
         var target = Object.FindObjectsOfType<Transform>().Select(t => t.gameObject)
-            .LastOrDefault(g => g.name == name && g.activeInHierarchy && (g.GetComponent<Button>() != null || g.GetComponent<Toggle>() != null || g.GetComponent<EventTrigger>() != null));
+            .LastOrDefault(g => g.name == name && g.activeInHierarchy && Shown(g.transform) && (g.GetComponent<Button>() != null || g.GetComponent<Toggle>() != null || g.GetComponent<EventTrigger>() != null));
         if (target == null)
         {
             Console.WriteLine("? nothing to click named " + name);
@@ -140,12 +153,18 @@ static class Program
         }
     }
 
+    /// <summary>Menus wait hidden under NoCanvas, which has no canvas: nothing there is drawn or clickable.</summary>
+    static bool Shown(Transform t)
+    {
+        return t.root.name != "NoCanvas";
+    }
+
     /// <summary>The active menus with their texts and buttons, and the board when a level is open.</summary>
-    static string Screenshot()
+    public static string Screenshot()
     {
         var sb = new StringBuilder();
         sb.AppendLine("== scene " + scene + ", time " + Time.time.ToString("0.0"));
-        foreach (var root in Object.FindObjectsOfType<Transform>().Where(t => t.parent == null && t.gameObject.activeSelf))
+        foreach (var root in Object.FindObjectsOfType<Transform>().Where(t => t.parent == null && t.gameObject.activeSelf && Shown(t)))
         {
             Describe(root, sb, "");
         }
@@ -158,6 +177,7 @@ static class Program
         var go = t.gameObject;
         string item = null;
         if (go.GetComponent<Menu>() != null) item = "[" + go.name + "]";
+        else if (go.GetComponent<MapButton>() != null) item = "<" + go.name + " " + go.GetComponent<MapButton>().buttonState + ">";
         else if (go.GetComponent<Button>() != null) item = "<" + go.name + ">";
         else if (go.GetComponent<Toggle>() != null) item = "<" + go.name + (go.GetComponent<Toggle>().isOn ? " on>" : " off>");
         else if (go.GetComponent<Text>() != null && !string.IsNullOrEmpty(go.GetComponent<Text>().text)) item = go.name + ": " + go.GetComponent<Text>().text.Replace("\n", " / ");

@@ -78,6 +78,7 @@ public class LevelData : MonoBehaviour
         unitTutorialLinePrefab = Find(unitTutorialLinePrefab, "UnitTutorialLine");
         if (rowSelectedStyle == null) rowSelectedStyle = new GUIStyle();
         if (rowUnselectedStyle == null) rowUnselectedStyle = new GUIStyle();
+        if (friendSelectSkin == null) friendSelectSkin = new GUISkin();
     }
 
     static GameObject Find(GameObject assigned, string name)

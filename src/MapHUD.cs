@@ -187,7 +187,8 @@ public class MapHUD : Menu {
 			return;
 		}
 		
-		if (MapPanel.GetInstance().menuActive) {
+		// Away from the map (in a level) there is no map panel, and the HUD counts as off the map.
+		if (MapPanel.GetInstance() != null && MapPanel.GetInstance().menuActive) {
 			if (MenuManager.instance.HasPopups(new List<Menu>() {this})) {
 				Hide();
 			}
@@ -212,7 +213,7 @@ public class MapHUD : Menu {
 		if (DailyWordManager.IsActive() && menu == DailyChallengePopup.GetInstance()) {
 			return;
 		}
-		if (MapPanel.GetInstance().menuActive) {
+		if (MapPanel.GetInstance() != null && MapPanel.GetInstance().menuActive) {
 			if (MenuManager.instance.HasPopups(new List<Menu>() {this}) == false) {
 				Show();
 			}
