@@ -3,9 +3,13 @@
 // Prefabs/Scenes/<Scene>.prefab (the loader scene first, the others on SceneManager.sceneLoaded),
 // steps frames at 1/60 s and turns typed commands into input:
 //   click NAME | tap X Y | swipe X Y DX DY | key NAME | open SCENE | wait SECONDS | screen | quit
+//   gui LABEL (clicks an OnGUI button by its label) | slider VALUE (the next OnGUI slider takes it)
+//   offline | online (sets Application.internetReachability, as the device's connection would)
+//   type NAME [TEXT] (puts the text, or nothing, in the active input field of that name)
 // In a level, X and Y are board cells (as `screen` prints them), elsewhere screen pixels.
 // Options: --data DIR (the data folder, default ./data), --game-type TYPE (the build's game type,
-// ServerData.gameType), --quiet (no engine log), and a command file (default: standard input).
+// ServerData.gameType), --quiet (no engine log), --offline (the device starts without a connection),
+// and a command file (default: standard input).
 using System;
 using System.IO;
 using System.Linq;
@@ -29,6 +33,7 @@ public static class Player
             if (args[i] == "--data") data = args[++i];
             else if (args[i] == "--game-type") ServerData.gameType = Enum.Parse<GameType>(args[++i]);
             else if (args[i] == "--quiet") Engine.Log = TextWriter.Null;
+            else if (args[i] == "--offline") Application.internetReachability = NetworkReachability.NotReachable;
             else commands = args[i];
         }
         Start(data);
@@ -40,6 +45,9 @@ public static class Player
             Console.WriteLine("> " + line.Trim());
             if (!Run(line)) break;
         }
+        // Leaving the game as a player closes the app: the scripts get OnApplicationQuit.
+        Application.Quit();
+        Engine.Step(Frame);
         return 0;
     }
 
@@ -76,9 +84,14 @@ public static class Player
             case "key": Input.PressKey(Enum.Parse<KeyCode>(w[1])); Step(Frame * 2); break;
             case "open": SceneManager.LoadScene(w[1]); Step(Frame * 2); break;
             case "wait": Step(float.Parse(w[1], System.Globalization.CultureInfo.InvariantCulture)); break;
+            case "gui": GUI.QueueClick(string.Join(" ", w.Skip(1))); Step(Frame * 2); GUI.ClearQueue(); break;
+            case "slider": GUI.QueueSlider(float.Parse(w[1], System.Globalization.CultureInfo.InvariantCulture)); Step(Frame * 2); GUI.ClearQueue(); break;
+            case "offline": Application.internetReachability = NetworkReachability.NotReachable; Step(Frame * 2); break;
+            case "online": Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork; Step(Frame * 2); break;
+            case "type": Type(w[1], string.Join(" ", w.Skip(2))); Step(Frame * 2); break;
             case "screen": Console.Write(Screenshot()); break;
             case "quit": return false;
-            default: Console.WriteLine("? commands: click NAME, tap X Y, swipe X Y DX DY, key NAME, open SCENE, wait SECONDS, screen, quit"); break;
+            default: Console.WriteLine("? commands: click NAME, tap X Y, swipe X Y DX DY, key NAME, gui LABEL, slider VALUE, offline, online, type NAME [TEXT], open SCENE, wait SECONDS, screen, quit"); break;
         }
         return true;
     }
@@ -129,6 +142,14 @@ public static class Player
         Step(Frame * 2);
     }
 
+    /// <summary>The topmost active input field of that name takes the text, as typing would.</summary>
+    static void Type(string name, string text)
+    {
+        var field = Object.FindObjectsOfType<InputField>().LastOrDefault(f => f.name == name && f.gameObject.activeInHierarchy && Shown(f.transform));
+        if (field != null) field.text = text;
+        else Console.WriteLine("? no input field named " + name);
+    }
+
     /// <summary>The topmost active object of that name: its button, toggle or pointer trigger.</summary>
     static void Click(string name)
     {
@@ -159,7 +180,7 @@ public static class Player
         return t.root.name != "NoCanvas";
     }
 
-    /// <summary>The active menus with their texts and buttons, and the board when a level is open.</summary>
+    /// <summary>The active menus with their texts and buttons, the OnGUI labels and buttons of the last frame, and the board when a level is open.</summary>
     public static string Screenshot()
     {
         var sb = new StringBuilder();
@@ -168,6 +189,7 @@ public static class Player
         {
             Describe(root, sb, "");
         }
+        foreach (string drawn in GUI.drawn) sb.AppendLine("gui " + drawn);
         if (InLevel) DrawBoard(Game.instance.board.state, sb);
         return sb.ToString();
     }
@@ -182,6 +204,7 @@ public static class Player
         else if (go.GetComponent<Toggle>() != null) item = "<" + go.name + (go.GetComponent<Toggle>().isOn ? " on>" : " off>");
         else if (go.GetComponent<Text>() != null && !string.IsNullOrEmpty(go.GetComponent<Text>().text)) item = go.name + ": " + go.GetComponent<Text>().text.Replace("\n", " / ");
         else if (go.GetComponent<InputField>() != null) item = go.name + ": \"" + go.GetComponent<InputField>().text + "\"";
+        else if (indent.Length > 0 && go.GetComponent<SpriteRenderer>() != null && go.GetComponent<SpriteRenderer>().sprite != null) item = go.name + ": sprite " + go.GetComponent<SpriteRenderer>().sprite.name;
         if (item != null)
         {
             sb.AppendLine(indent + item);

@@ -324,6 +324,9 @@ public class CheckListSelector : MonoBehaviour {
 	
 	IEnumerator DoSearch() {
 		while (true) {
+			if (searchField != null) {
+				DoSearchField();
+			}
 			string txt = searchTxt;
 
             // Treats the literal "Search" as an empty query.

@@ -166,11 +166,9 @@ public class EnergyPopup : Menu {
 		
 		if (Application.internetReachability == NetworkReachability.NotReachable) {
 			Hide ();
-			// A new lambda is added on each offline click and never removed, so every handler
-			// reopens this popup when the no-internet popup hides.
-			PopupNoInternet.GetInstance ().onHide += () => {
-				Show ();
-			};
+			// The handler removes itself, so only this trip to the no-internet popup reopens this
+			// popup.
+			PopupNoInternet.GetInstance ().onHide += OnHideNoInternet;
 			PopupNoInternet.GetInstance ().Show ();
 			return;
 		}
@@ -217,6 +215,16 @@ public class EnergyPopup : Menu {
 		GemsPopup.GetInstance().onHide -= OnHideGemsPopup;
 		Show();
 	}
+
+	private void OnHideNoInternet() {
+		PopupNoInternet.GetInstance().onHide -= OnHideNoInternet;
+		Show();
+	}
+
+	private void OnHidePopupLives() {
+		PopupLives.GetInstance().onHide -= OnHidePopupLives;
+		Show();
+	}
 	
 	/// <summary>
 	/// Asks the friends.
@@ -233,10 +241,8 @@ public class EnergyPopup : Menu {
 			return;
 		}
 		
-		// This lambda is added on every ask and never removed.
-		PopupLives.GetInstance().onHide += () => {
-			Show();
-		};
+		// Removed again when the lives popup hides, so this popup comes back once per ask.
+		PopupLives.GetInstance().onHide += OnHidePopupLives;
 		
 		PopupLives.GetInstance().Show(PopupLives.State.Ask);
 		

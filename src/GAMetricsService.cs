@@ -64,7 +64,6 @@ public class GAMetricsService : MetricsServiceBase
         }
 
         SendNewUserEvent();
-        NotifyDeviceYear(UVUtil.DeviceYear());
     }
 
     public override void NotifySessionEnd()
@@ -437,7 +436,8 @@ public class GAMetricsService : MetricsServiceBase
 
     public override void NotifyDeviceYear(int deviceYear)
     {
-        // There is no SetData call here; NotifySessionStart runs SendNewUserEvent first.
+        // There is no SetData call here; MetricsManager sends the session start, which runs
+        // SendNewUserEvent, first.
         GameAnalytics.NewDesignEvent(DEVICE_YEAR + ":" + deviceYear.ToString());
     }
 }

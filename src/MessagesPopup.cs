@@ -165,7 +165,8 @@ public class MessagesPopup : Menu {
             yield return true;
         }
         activeRequestGroup = null;
-        if (group.type == GameRequest.RequestType.Life) {
+        // None is a gift as Life is (as Show lists it); only a life request is answered below.
+        if (group.type == GameRequest.RequestType.Life || group.type == GameRequest.RequestType.None) {
             //add lives to inventory
             int used = EnergySystem.instance.GetEnergy(group.requestIds.Length);
             if (used > 0) {
@@ -174,6 +175,7 @@ public class MessagesPopup : Menu {
                     requestIds[i] = group.requestIds[i];
                 }
                 UserManager.instance.DeleteRequests(requestIds);
+                MetricsManager.GetInstance().NotifyGetLives(used, "Group Request");
                 while (UserManager.instance.infbCall) {
                     yield return true;
                 }

@@ -41,7 +41,8 @@ public class MetricsManager : MonoBehaviour {
         // Keeps the manager, and any services on the same object, alive across scene loads so that
         // session and level events keep reaching them.
         DontDestroyOnLoad(gameObject);
-        if (metricsServices != null)
+        // With metrics off no service is set up either, since Init may already send (FB.ActivateApp).
+        if (metricsServices != null && !ServerData.MetricsOff())
         {
             foreach (MetricsServiceBase ms in metricsServices)
             {
@@ -57,6 +58,8 @@ public class MetricsManager : MonoBehaviour {
         NotifySessionStart();
         NotifyDeviceYear(UVUtil.DeviceYear());
     }
+
+    void OnApplicationQuit() { NotifySessionEnd(); }
 
     void ClearSessionId()
     {

@@ -803,7 +803,7 @@ public bool shouldShowAppGratisAds()
 	{
 		get
 		{
-			return false;// disable this, use normal Words array
+			return settings != null && true.Equals(settings["UseWordOfTheDay"]);// off unless the settings turn it on; the words come from the normal Words array
 		}
 	}
 }

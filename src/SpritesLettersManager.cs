@@ -2,7 +2,8 @@ using UnityEngine;
 
 /// <summary>
 /// The letter sprites of the word of the day: a full and an empty sprite per letter A-Z, assigned
-/// in the scene or loaded from Resources/Sprites/Letters ("Full_A", "Empty_A").
+/// in the scene or loaded from Resources/Sprites/Letters ("Full_A", "Empty_A"); where that art is
+/// missing, a blank sprite of the same name stands in.
 /// </summary>
 public class SpritesLettersManager : MonoBehaviour
 {
@@ -37,7 +38,14 @@ public class SpritesLettersManager : MonoBehaviour
     {
         int index = char.ToUpper(letter) - 'A';
         if (index < 0 || index >= sprites.Length) return null;
-        if (sprites[index] == null) sprites[index] = Resources.Load<Sprite>("Sprites/Letters/" + prefix + char.ToUpper(letter));
+        if (sprites[index] == null) sprites[index] = Resources.Load<Sprite>("Sprites/Letters/" + prefix + char.ToUpper(letter)) ?? Blank(prefix + char.ToUpper(letter));
         return sprites[index];
+    }
+
+    static Sprite Blank(string name)
+    {
+        Sprite sprite = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), new Vector2(0.5f, 0.5f), 100f);
+        sprite.name = name;
+        return sprite;
     }
 }

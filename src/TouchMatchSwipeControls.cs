@@ -141,7 +141,7 @@ public class TouchMatchSwipeControls: BoardControl {
 
                     onCommand?.Invoke(command);
 
-                    MetricsManager.GetInstance().NotifyUseBooster(Game.instance.activeBooster, 1);
+                    MetricsManager.GetInstance().NotifyUseBooster(command.boosterType, 1);
                     phase = Phase.Idle;
                     HUD.instance.OnStep(Game.instance.board.state.goal.stepsLeft);
                 }

@@ -199,7 +199,7 @@ public class TouchPopControls : BoardControl {
 					onCommand(commandBooster);
 
 
-                MetricsManager.GetInstance().NotifyUseBooster(Game.instance.activeBooster,1);
+                MetricsManager.GetInstance().NotifyUseBooster(commandBooster.boosterType,1);
 
                 phase = Phase.Idle;
 

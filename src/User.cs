@@ -73,10 +73,12 @@ public class User
 
 		public void CheckBonusCoins ()
 		{
-				// The key is deleted after use so a bonus is granted once.
+				// The key is deleted after use so a bonus is granted once; the reward popup shows it.
 				if (Prefs.HasKey ("BonusCoins")) {
-						this.gems += Prefs.GetInt ("BonusCoins");
+						int bonus = Prefs.GetInt ("BonusCoins");
+						this.gems += bonus;
 						Prefs.DeleteKey ("BonusCoins");
+						if (PopupPushReward.GetInstance () != null) PopupPushReward.GetInstance ().Show (bonus);
 				}
 		}
 
@@ -408,7 +410,16 @@ public class User
 
 		private Dictionary<string,string>profile {
 				get {
-						return cloudUser.Get ("profile") as Dictionary<string,string>;
+						// As read back from the cloud record, the profile holds objects.
+						IDictionary<string,object> stored = cloudUser.Get ("profile") as IDictionary<string,object>;
+						if (stored == null) {
+								return cloudUser.Get ("profile") as Dictionary<string,string>;
+						}
+						Dictionary<string,string> read = new Dictionary<string,string> ();
+						foreach (KeyValuePair<string,object> kv in stored) {
+								read [kv.Key] = kv.Value == null ? string.Empty : kv.Value.ToString ();
+						}
+						return read;
 				}
 		}
 

@@ -162,7 +162,11 @@ public class UserManager : SingletonMonoBehaviour<UserManager> {
 			yield return null;
 		}
 		string fbId = AccessToken.CurrentAccessToken.UserId;
-		if (me != null && me.isFBUser && me.fbUserId != fbId) {
+		// The device's user (made now if the title had none yet) tells which account played here.
+		if (me == null) {
+			CreateLocalUser();
+		}
+		if (me.isFBUser && me.fbUserId != fbId) {
 			SwitchUser();
 		}
 		if (me == null) {

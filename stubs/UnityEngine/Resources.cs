@@ -140,7 +140,7 @@ namespace UnityEngine
         /// the inspector would: text (quoted or bare), numbers, booleans, enum names, vectors `(x y z)`,
         /// `@Child/Path` for an object of the prefab (its component of the field's type, or of the type
         /// named after a `#`: `@Child#Type`), `res:path` for
-        /// a resource, and arrays or lists `[v1 v2 ...]`.
+        /// a resource, arrays or lists `[v1 v2 ...]`, and serialized structs `{a=1; b=2}`.
         /// </summary>
         static void SetField(GameObject root, Component component, string assignment, string where)
         {
@@ -181,6 +181,19 @@ namespace UnityEngine
                     : Load(text.Substring(4), typeof(Component).IsAssignableFrom(type) ? type : typeof(Object));
                 if (found is GameObject go && typeof(Component).IsAssignableFrom(type)) found = go.GetComponent(type);
                 return found ?? throw new InvalidDataException(where + "nothing found for " + text);
+            }
+            if (text.StartsWith("{") && !type.IsPrimitive && type != typeof(string))
+            {
+                // A serialized struct or class written inline: {field=value; other=value}.
+                object value = Activator.CreateInstance(type);
+                foreach (var assignment in SplitOutside(text.Substring(1, text.Length - 2), ';'))
+                {
+                    int eq = assignment.IndexOf('=');
+                    if (eq < 0) continue;
+                    var field = type.GetField(assignment.Substring(0, eq).Trim()) ?? throw new InvalidDataException(where + type.Name + " has no field " + assignment.Substring(0, eq).Trim());
+                    field.SetValue(value, ParseValue(root, assignment.Substring(eq + 1).Trim(), field.FieldType, where));
+                }
+                return value;
             }
             if (text.StartsWith("\"") && text.EndsWith("\"")) text = text.Substring(1, text.Length - 2);
             if (type == typeof(string)) return text;

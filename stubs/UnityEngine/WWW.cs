@@ -28,7 +28,9 @@ namespace UnityEngine
         {
             this.url = url;
             Uri uri;
-            if (!Uri.TryCreate(url, UriKind.Absolute, out uri)) Finish(null, "Invalid URL: " + url);
+            // A relative file address is read from the project folder, as in the editor.
+            if (url.StartsWith("file://") && !url.StartsWith("file:///")) ReadFile(Path.Combine(Engine.ResourcesPath, "..", "..", url.Substring(7)));
+            else if (!Uri.TryCreate(url, UriKind.Absolute, out uri)) Finish(null, "Invalid URL: " + url);
             else if (uri.IsFile) ReadFile(uri.LocalPath);
             else if (uri.Scheme == Uri.UriSchemeHttp && uri.IsLoopback) Task.Run(() => Fetch(uri));
             else Finish(null, "Cannot connect to destination host (only file:// and loopback http:// are served here)");
