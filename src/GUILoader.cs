@@ -2,13 +2,13 @@ using UnityEngine;
 
 /// <summary>
 /// Loads the GUI views that every scene shares (the UI camera, the visible canvas with the menus,
-/// the hidden holder and the event system) from Resources once, and keeps them across scenes.
+/// the hidden holder, the event system and the map) from Resources once, and keeps them across scenes.
 /// </summary>
 public static class GUILoader {
 	/// <summary>
 	/// Root views under Resources/Prefabs/GUI, each named as the scripts find it.
 	/// </summary>
-	public static readonly string[] views = { "UICamera", "Canvas", "NoCanvas", "EventSystem" };
+	public static readonly string[] views = { "UICamera", "Canvas", "NoCanvas", "EventSystem", "Map" };
 
 	/// <summary>
 	/// True once Load has run; HUD waits for it before mapping the views.

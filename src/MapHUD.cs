@@ -187,8 +187,7 @@ public class MapHUD : Menu {
 			return;
 		}
 		
-		// Away from the map (in a level) there is no map panel, and the HUD counts as off the map.
-		if (MapPanel.GetInstance() != null && MapPanel.GetInstance().menuActive) {
+		if (MapPanel.GetInstance().menuActive) {
 			if (MenuManager.instance.HasPopups(new List<Menu>() {this})) {
 				Hide();
 			}
@@ -213,7 +212,7 @@ public class MapHUD : Menu {
 		if (DailyWordManager.IsActive() && menu == DailyChallengePopup.GetInstance()) {
 			return;
 		}
-		if (MapPanel.GetInstance() != null && MapPanel.GetInstance().menuActive) {
+		if (MapPanel.GetInstance().menuActive) {
 			if (MenuManager.instance.HasPopups(new List<Menu>() {this}) == false) {
 				Show();
 			}

@@ -52,3 +52,50 @@ public class FlowTests : BoardCase
         Assert.True(ServerData.GetInstance().IsMute());
     }
 }
+
+public class FlowLevelTests : BoardCase
+{
+    static string Level1(GameType type)
+    {
+        PlayerKit.Launch(type);
+        return PlayerKit.Run("wait 2", "click Button_Play", "wait 4", "click Button_Play", "wait 6");
+    }
+
+    [Fact]
+    public void ASwipeSwapsTwoPiecesAndTheMatchCountsAMoveAndScores()
+    {
+        Assert.Contains("moves left 20  score 0", Level1(GameType.Matching3));
+        // Level 1's tutorial asks for this swap: the red piece at (5,4) down into row 3.
+        string after = PlayerKit.Run("swipe 5 4 0 -1", "wait 3");
+        Assert.Contains("moves left 19", after);
+        Assert.True(Game.instance.board.state.goal.score > 0);
+        Assert.Contains("Number_Steps: 19", after);
+    }
+
+    [Fact]
+    public void AWonLevelIsSavedUnlocksTheNextAndClosingReturnsToTheMap()
+    {
+        Level1(GameType.PopSpinner);
+        string won = PlayerKit.Run("click Button_Skip", "wait 1", "click Button_Continue", "wait 1", "tap 4 5", "wait 3", "click Button_Continue",
+            "tap 0 0", "wait 3", "tap 2 0", "wait 3", "tap 0 4", "wait 3", "tap 0 3", "wait 25");
+        Assert.Contains("[Popup_WinLose]", won);
+        Assert.Equal(1, LevelPersistence.GetInstance().GetWins(1));
+        Assert.False(LevelPersistence.GetInstance().IsLocked(2));
+        string map = PlayerKit.Run("click Button_X", "wait 6");
+        Assert.Contains("<Buttons_Levels_Lv2 Current>", map);
+    }
+
+    [Fact]
+    public void OutOfMovesThenClosingLosesTheLevelAndCountsTheAttempt()
+    {
+        Level1(GameType.Matching3);
+        Goal goal = Game.instance.board.state.goal;
+        while (goal.stepsLeft > 1) goal.AdvanceStep();
+        string outOfMoves = PlayerKit.Run("swipe 5 4 0 -1", "wait 6");
+        Assert.Contains("[Popup_OutOfMoves]", outOfMoves);
+        string lost = PlayerKit.Run("click Button_X", "wait 3");
+        Assert.Contains("[Popup_WinLose]", lost);
+        Assert.Equal(1, LevelPersistence.GetInstance().Attempts(1));
+        Assert.True(LevelPersistence.GetInstance().IsLocked(2));
+    }
+}
