@@ -7,7 +7,8 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// Base of the board test classes: puts back the game type and Game the kit sets.
+/// Base of the test classes: puts back the game type and Game the kit sets, and leaves no scene
+/// behind (the board tests take a feeder they find as theirs).
 /// </summary>
 public abstract class BoardCase : System.IDisposable
 {
@@ -15,6 +16,7 @@ public abstract class BoardCase : System.IDisposable
     {
         ServerData.gameType = GameType.PopSpinner;
         Game.instance = null;
+        Engine.Reset();
     }
 }
 
