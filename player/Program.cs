@@ -174,10 +174,15 @@ public static class Player
         }
     }
 
-    /// <summary>Menus wait hidden under NoCanvas, which has no canvas: nothing there is drawn or clickable.</summary>
+    /// <summary>As in Unity, only what stands under an enabled canvas is drawn or clickable (menus wait hidden under NoCanvas).</summary>
     static bool Shown(Transform t)
     {
-        return t.root.name != "NoCanvas";
+        for (; t != null; t = t.parent)
+        {
+            var canvas = t.GetComponent<Canvas>();
+            if (canvas != null) return canvas.enabled;
+        }
+        return false;
     }
 
     /// <summary>The active menus with their texts and buttons, the OnGUI labels and buttons of the last frame, and the board when a level is open.</summary>
@@ -185,7 +190,7 @@ public static class Player
     {
         var sb = new StringBuilder();
         sb.AppendLine("== scene " + scene + ", time " + Time.time.ToString("0.0"));
-        foreach (var root in Object.FindObjectsOfType<Transform>().Where(t => t.parent == null && t.gameObject.activeSelf && Shown(t)))
+        foreach (var root in Object.FindObjectsOfType<Transform>().Where(t => t.parent == null && t.gameObject.activeSelf))
         {
             Describe(root, sb, "");
         }
@@ -198,7 +203,8 @@ public static class Player
     {
         var go = t.gameObject;
         string item = null;
-        if (go.GetComponent<Menu>() != null) item = "[" + go.name + "]";
+        if (!Shown(t)) item = null;
+        else if (go.GetComponent<Menu>() != null) item = "[" + go.name + "]";
         else if (go.GetComponent<MapButton>() != null) item = "<" + go.name + " " + go.GetComponent<MapButton>().buttonState + ">";
         else if (go.GetComponent<Button>() != null) item = "<" + go.name + ">";
         else if (go.GetComponent<Toggle>() != null) item = "<" + go.name + (go.GetComponent<Toggle>().isOn ? " on>" : " off>");

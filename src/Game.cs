@@ -74,6 +74,7 @@ public class Game : MonoBehaviour
     int lastStepsMoved;
     int lastScore;
     int cascade;
+    int matchPasses;
     bool playerMoved;
     bool goalsCompletedRaised;
     bool gridDrawn;
@@ -329,7 +330,10 @@ public class Game : MonoBehaviour
     /// </summary>
     void AfterIterate()
     {
-        cascade = Mathf.Max(cascade, board.state.matchCount);
+        // matchCount goes up once per match pass and once more when the pass matched, so a rise
+        // of two within a phase is one more matching round of the cascade.
+        if (board.state.matchCount >= matchPasses + 2) cascade++;
+        matchPasses = board.state.matchCount;
         SyncDescriptors();
         Goal goal = board.state.goal;
         if (goal.stepsMoved != lastStepsMoved)
