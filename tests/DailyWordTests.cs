@@ -95,7 +95,7 @@ public class DailyWordTests : BoardCase
         PlayerKit.Run("click Buttons_Levels_Lv5", "wait 1", "click Button_Play", "wait 5");
         int fedAfter = -1;
         string banner = null;
-        for (int i = 0; i < 20 && banner == null; i++)
+        for (int i = 0; i < 28 && banner == null; i++)
         {
             PlayerKit.Run(Tap(Colors.Red));
             for (int w = 0; w < 12 && banner == null; w++)

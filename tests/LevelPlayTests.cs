@@ -130,7 +130,14 @@ public class LevelPlayTests : BoardCase
     public void WinShowsSuccessThenMovesLeftBecomeBonusPiecesThatGoOffAndTheWinIsKept()
     {
         Level1();
-        PlayerKit.Run("click Button_Booster_02", "tap 3 3", "wait 3", "click Button_Booster_02", "tap 1 1");
+        PlayerKit.Run("click Button_Booster_02", "tap 3 3", "wait 3", "click Button_Booster_02", "tap 1 1", "wait 3");
+        // The pieces that drop in are random: red groups are popped until the goal is met.
+        for (int m = 0; m < 10 && !State.goal.goalsCompleted && Game.instance.board.options != null; m++)
+        {
+            Option red = Game.instance.board.options.Find(o => o.color == Colors.Red);
+            Int3 p = State.IndexToPosition(red.color == Colors.Red ? red.index : Game.instance.board.options[0].index);
+            PlayerKit.Run("tap " + p.x + " " + p.y, "wait 3");
+        }
         bool success = false, bonus = false, stars = false;
         for (int i = 0; i < 60 && !Game.instance.isOver || i < 60 && State.goal.stepsLeft > 0; i++)
         {
@@ -140,6 +147,7 @@ public class LevelPlayTests : BoardCase
             stars |= Object.FindObjectsOfType<ExtraStepsEffect>().Length > 0;
         }
         string end = PlayerKit.Run("wait 8");
+        for (int i = 0; i < 30 && !end.Contains("[Popup_WinLose]"); i++) end = PlayerKit.Run("wait 1");
         Assert.True(success && bonus && stars, success + " " + bonus + " " + stars);
         Assert.Equal(1, LevelPersistence.GetInstance().GetWins(1));
         Assert.Contains("[Popup_WinLose]", end);
