@@ -8,9 +8,8 @@ using UnityEngine;
 /// consumed before they are reported, so they can be bought again; other products stay owned.
 /// One purchase runs at a time.
 /// </summary>
-public class InAppPurchasesManagerAndroid : MonoBehaviour
+public class InAppPurchasesManagerAndroid : SingletonMonoBehaviour<InAppPurchasesManagerAndroid>
 {
-	private static InAppPurchasesManagerAndroid instance;
 
 	public Action<DorberiaProduct, GooglePurchase> onPurchaseSuceeded;
 
@@ -21,25 +20,13 @@ public class InAppPurchasesManagerAndroid : MonoBehaviour
 	// The product being bought; null when no purchase is running.
 	private DorberiaProduct product;
 
-	public static InAppPurchasesManagerAndroid GetInstance()
+	protected override void Awake()
 	{
-		if (instance == null)
+		base.Awake();
+		if (instance != this)
 		{
-			GameObject gameObject = new GameObject("InAppPurchasesManagerAndroid");
-			gameObject.AddComponent<InAppPurchasesManagerAndroid>();
-		}
-		return instance;
-	}
-
-	private void Awake()
-	{
-		if (instance != null)
-		{
-			Debug.LogError("Singleton violation");
 			return;
 		}
-		instance = this;
-		UnityEngine.Object.DontDestroyOnLoad(this);
 		GoogleIABManager.billingSupportedEvent += BillingSupported;
 		GoogleIABManager.billingNotSupportedEvent += BillingNotSupported;
 		GoogleIABManager.purchaseSucceededEvent += PurchaseSucceeded;
