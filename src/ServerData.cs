@@ -673,7 +673,7 @@ public class ServerData : MonoBehaviour
 
     public static bool MetricsOff()
     {
-        return false;
+        return settings != null && true.Equals(settings["MetricsOff"]);// on unless the settings turn them off
     }
 
     public string getPromo()
