@@ -170,7 +170,7 @@ public class BoardStateInfo
                 }
                 break;
         }
-        if (cell.HasColor() && state.goal.goalElements != null && state.IsColorGoalPiece(cell.blockType, cell.color))
+        if (state.goal.goalElements != null && state.IsColorGoalPiece(cell.blockType, cell.color))
         {
             Add(BoardFeature.PiecesWithColorGoals);
         }

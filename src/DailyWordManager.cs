@@ -87,13 +87,8 @@ public class DailyWordManager
 
     public bool IsWordCompleted()
     {
-        string word = GetWord();
-        if (word.Length == 0) return false;
-        for (int i = 0; i < word.Length; i++)
-        {
-            if (!IsLetterCollected(i)) return false;
-        }
-        return true;
+        int all = (1 << GetWord().Length) - 1;
+        return all != 0 && (Prefs.GetInt(LETTERS_KEY, 0) & all) == all;
     }
 
     public bool IsRewardReceived()

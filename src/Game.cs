@@ -172,23 +172,15 @@ public class Game : MonoBehaviour
     /// </summary>
     BoardState LoadLevel()
     {
-        TextAsset asset = (TextAsset)Resources.Load(ResourcePath(levelPath));
+        TextAsset asset = (TextAsset)Resources.Load(levelPath + "/" + level);
         if (asset == null && ServerData.instance != null && ServerData.settings != null)
         {
-            asset = (TextAsset)Resources.Load(ResourcePath(ServerData.instance.basePath));
+            asset = (TextAsset)Resources.Load(ServerData.instance.basePath + "/" + level);
         }
         if (asset == null) throw new FileNotFoundException("No level file for level " + level + " in " + levelPath);
         BoardState state = new BoardStateSerializer().Load(new MemoryStream(asset.bytes));
         state.visual = true;
         return state;
-    }
-
-    string ResourcePath(string folder)
-    {
-        string path = LevelPersistence.GetPathForLevel(folder, level);
-        if (path.StartsWith("Assets/Resources/")) path = path.Substring("Assets/Resources/".Length);
-        int dot = path.LastIndexOf('.');
-        return dot > path.LastIndexOf('/') ? path.Substring(0, dot) : path;
     }
 
     /// <summary>

@@ -411,12 +411,13 @@ public class User
 		private Dictionary<string,string>profile {
 				get {
 						// As read back from the cloud record, the profile holds objects.
-						IDictionary<string,object> stored = cloudUser.Get ("profile") as IDictionary<string,object>;
-						if (stored == null) {
-								return cloudUser.Get ("profile") as Dictionary<string,string>;
+						object stored = cloudUser.Get ("profile");
+						IDictionary<string,object> values = stored as IDictionary<string,object>;
+						if (values == null) {
+								return stored as Dictionary<string,string>;
 						}
 						Dictionary<string,string> read = new Dictionary<string,string> ();
-						foreach (KeyValuePair<string,object> kv in stored) {
+						foreach (KeyValuePair<string,object> kv in values) {
 								read [kv.Key] = kv.Value == null ? string.Empty : kv.Value.ToString ();
 						}
 						return read;

@@ -242,16 +242,21 @@ public class UserManager : SingletonMonoBehaviour<UserManager> {
 	/// </summary>
 	void SwitchUser() {
 		me.Clear();
-		Prefs.DeleteKey("CachedCloudUser");
-		Prefs.DeleteKey("CachedCloudScores");
-		CloudUser.LogOut();
-		friends = null;
+		DropCloudAccount();
 		requests = null;
 		Prefs.DeleteKey(messagesKey);
 		me = null;
 		if (onSwitchFBUser != null) {
 			onSwitchFBUser();
 		}
+	}
+
+	/// <summary>Signs out of the cloud account and drops its cached copy and the friends.</summary>
+	void DropCloudAccount() {
+		CloudUser.LogOut();
+		Prefs.DeleteKey("CachedCloudUser");
+		Prefs.DeleteKey("CachedCloudScores");
+		friends = null;
 	}
 
 	void OnFriends(IGraphResult result, bool cloudOk) {
@@ -315,11 +320,8 @@ public class UserManager : SingletonMonoBehaviour<UserManager> {
 
 	public void LogoutFB() {
 		FB.LogOut();
-		CloudUser.LogOut();
-		Prefs.DeleteKey("CachedCloudUser");
-		Prefs.DeleteKey("CachedCloudScores");
+		DropCloudAccount();
 		fbLoggedIn = false;
-		friends = null;
 		fbState = FBConnectionState.Disconnected;
 		if (requests != null) {
 			requests.RemoveAll(r => r.fbRequest);
