@@ -22,7 +22,6 @@ public class AudioManager : MonoBehaviour
     AudioSource[] effects;
     int nextEffect;
     string currentMusic;
-    bool muted;
     float lastLand = -1f;
     float lastEliminate = -1f;
     readonly Dictionary<string, AudioClip> clipCache = new Dictionary<string, AudioClip>();
@@ -116,7 +115,6 @@ public class AudioManager : MonoBehaviour
 
     public void SetMute(bool mute)
     {
-        muted = mute;
         if (music == null) return;
         music.mute = mute;
         foreach (AudioSource source in effects)
@@ -131,7 +129,6 @@ public class AudioManager : MonoBehaviour
         currentMusic = key;
         music.Stop();
         music.clip = GetClip(key);
-        music.mute = muted;
         music.Play();
     }
 
@@ -144,7 +141,6 @@ public class AudioManager : MonoBehaviour
         nextEffect = (nextEffect + 1) % effects.Length;
         source.clip = clip;
         source.pitch = pitch;
-        source.mute = muted;
         source.Play();
     }
 

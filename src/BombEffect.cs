@@ -1,4 +1,3 @@
-using System.Collections;
 using UnityEngine;
 
 /// <summary>
@@ -13,16 +12,8 @@ public class BombEffect : Poolable
     /// <param name="rotation">The camera's rotation, so the blast faces the player.</param>
     public void Go(Vector3 position, Quaternion rotation)
     {
-        if (Game.instance != null) transform.SetParent(Game.instance.transform, false);
-        transform.localPosition = position;
+        ShowOnBoard(position);
         transform.rotation = rotation;
-        gameObject.SetActive(true);
-        StartCoroutine(Play());
-    }
-
-    IEnumerator Play()
-    {
-        yield return new WaitForSeconds(lifetime);
-        BaseDie();
+        StartCoroutine(DieAfter(lifetime));
     }
 }

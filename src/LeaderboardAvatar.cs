@@ -6,16 +6,7 @@ using UnityEngine.UI;
 /// with the player's own entry marked.
 /// </summary>
 public class LeaderboardAvatar : MonoBehaviour {
-	public bool me;
-	public string fbId;
-	public int score;
-	public int rank;
-
 	public void Show(bool me, string name, string fbId, int score, int rank) {
-		this.me = me;
-		this.fbId = fbId;
-		this.score = score;
-		this.rank = rank;
 		ObjectMapper mapper = new ObjectMapper(gameObject);
 		mapper.texts["Text_Name"].text = name;
 		mapper.texts["Number_Score"].text = score.ToString();

@@ -1,4 +1,3 @@
-using System.Collections;
 using UnityEngine;
 
 /// <summary>
@@ -16,18 +15,10 @@ public class LineEffect : Poolable
     /// <param name="position">Board position (local to the Game object).</param>
     public void Go(Colors color, Vector3 position)
     {
-        if (Game.instance != null) transform.SetParent(Game.instance.transform, false);
-        transform.localPosition = position;
+        ShowOnBoard(position);
         transform.localRotation = Quaternion.Euler(0f, 0f, vertical ? 90f : 0f);
-        gameObject.SetActive(true);
         Animator anim = GetComponent<Animator>();
         if (anim != null) anim.SetInteger(colorHash, (int)color);
-        StartCoroutine(Play());
-    }
-
-    IEnumerator Play()
-    {
-        yield return new WaitForSeconds(lifetime);
-        BaseDie();
+        StartCoroutine(DieAfter(lifetime));
     }
 }

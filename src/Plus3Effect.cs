@@ -15,10 +15,8 @@ public class Plus3Effect : Poolable
     /// <param name="rotation">The camera's rotation, so the text faces the player.</param>
     public void Go(Vector3 position, Quaternion rotation)
     {
-        if (Game.instance != null) transform.SetParent(Game.instance.transform, false);
-        transform.localPosition = position;
+        ShowOnBoard(position);
         transform.rotation = rotation;
-        gameObject.SetActive(true);
         StartCoroutine(Float());
     }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using UnityEngine;
 
 /// <summary>
@@ -27,6 +28,21 @@ public class Poolable : MonoBehaviour
     public virtual void InitInPool()
     {
         gameObject.SetActive(false);
+    }
+
+    /// <summary>Shows an effect at a board position (local to the Game object).</summary>
+    protected void ShowOnBoard(Vector3 position)
+    {
+        if (Game.instance != null) transform.SetParent(Game.instance.transform, false);
+        transform.localPosition = position;
+        gameObject.SetActive(true);
+    }
+
+    /// <summary>Goes back to the pool once the effect has played.</summary>
+    protected IEnumerator DieAfter(float seconds)
+    {
+        yield return new WaitForSeconds(seconds);
+        BaseDie();
     }
 
     /// <summary>The end of a use: back to the pool, or destroyed when not poolable.</summary>

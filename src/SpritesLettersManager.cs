@@ -5,24 +5,10 @@ using UnityEngine;
 /// in the scene or loaded from Resources/Sprites/Letters ("Full_A", "Empty_A"); where that art is
 /// missing, a blank sprite of the same name stands in.
 /// </summary>
-public class SpritesLettersManager : MonoBehaviour
+public class SpritesLettersManager : SingletonMonoBehaviour<SpritesLettersManager>
 {
-    static SpritesLettersManager instance;
-
     public Sprite[] fullLetters = new Sprite[26];
     public Sprite[] emptyLetters = new Sprite[26];
-
-    public static SpritesLettersManager GetInstance()
-    {
-        if (instance == null) instance = FindObjectOfType<SpritesLettersManager>();
-        if (instance == null)
-        {
-            GameObject go = new GameObject("SpritesLettersManager");
-            DontDestroyOnLoad(go);
-            instance = go.AddComponent<SpritesLettersManager>();
-        }
-        return instance;
-    }
 
     public Sprite GetFull(char letter)
     {

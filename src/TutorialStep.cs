@@ -47,10 +47,7 @@ public class TutorialStep : MonoBehaviour
             BoardState state = Game.instance.board.state;
             int index = state.CellIndex(Mathf.RoundToInt(positionFrom.x), Mathf.RoundToInt(positionFrom.y), 1);
             int otherIndex = state.CellIndex(Mathf.RoundToInt(positionTo.x), Mathf.RoundToInt(positionTo.y), 1);
-            Vector2 d = positionTo - positionFrom;
-            Option.Direction direction = Mathf.Abs(d.x) >= Mathf.Abs(d.y)
-                ? (d.x > 0 ? Option.Direction.Right : d.x < 0 ? Option.Direction.Left : Option.Direction.Idle)
-                : (d.y > 0 ? Option.Direction.Up : Option.Direction.Down);
+            Option.Direction direction = Option.GetDirection(positionFrom, positionTo);
             Option.MatchType matchType = stepFunction == StepFunction.Pop ? Option.MatchType.Pop : Option.MatchType.Switch;
             return new Option(index, otherIndex, direction, matchType, 0, BlockType.None, Colors.Empty, Colors.Empty);
         }
@@ -87,11 +84,10 @@ public class TutorialStep : MonoBehaviour
     bool MoveIsValid()
     {
         Option move = option;
-        Board sim = BoardFactory.CreateBoard(Game.instance.board.state.CloneToNonVisual());
         IBoardCommand command = stepFunction == StepFunction.Pop
             ? (IBoardCommand)BoardCommandFactory.GetInstance().CreatePop(move.index)
             : BoardCommandFactory.GetInstance().CreateSwitch(move.index, move.otherIndex, 0);
-        return sim.Execute(command);
+        return Game.instance.board.Test(command);
     }
 
     void Skip()
