@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -266,12 +267,19 @@ public class LevelPlayTests : BoardCase
         Assert.NotNull(Object.FindObjectOfType<GirlManager>());
         Assert.NotNull(Object.FindObjectOfType<CameraControl>());
         // The boosters' bomb and line effects played under the level and went back to their pools.
-        var bombs = Game.instance.transform.Cast<Transform>().Select(t => t.GetComponent<BombEffect>()).Where(e => e != null).ToList();
-        var lines = Game.instance.transform.Cast<Transform>().Select(t => t.GetComponent<LineEffect>()).Where(e => e != null).ToList();
+        // Each effect goes back once it has played; bonus pieces still going off may add more, so
+        // the effects are gathered again after each wait.
+        List<BombEffect> bombs = null;
+        List<LineEffect> lines = null;
+        for (int i = 0; i < 40; i++)
+        {
+            bombs = Game.instance.transform.Cast<Transform>().Select(t => t.GetComponent<BombEffect>()).Where(e => e != null).ToList();
+            lines = Game.instance.transform.Cast<Transform>().Select(t => t.GetComponent<LineEffect>()).Where(e => e != null).ToList();
+            if (!bombs.Concat<Poolable>(lines).Any(e => e.gameObject.activeSelf)) break;
+            PlayerKit.Run("wait 0.5");
+        }
         Assert.NotEmpty(bombs);
         Assert.NotEmpty(lines);
-        // Each effect goes back once it has played (bonus pieces may still be going off).
-        for (int i = 0; i < 40 && bombs.Concat<Poolable>(lines).Any(e => e.gameObject.activeSelf); i++) PlayerKit.Run("wait 0.5");
         Assert.All(bombs.Concat<Poolable>(lines), e => Assert.False(e.gameObject.activeSelf));
         Assert.Contains(PoolManager.instance.bombEffectsPool.GetObject(), bombs);
         Assert.Contains((LineEffect)PoolManager.instance.verticalLinesPool.GetObject(), lines);
