@@ -97,7 +97,7 @@ public static class Player
     }
 
     /// <summary>The scene's root objects: each child of its prefab becomes a root object of the scene.</summary>
-    static void BuildScene(string name)
+    public static void BuildScene(string name)
     {
         var prefab = Resources.Load<GameObject>("Prefabs/Scenes/" + name + "_" + ServerData.gameType)
             ?? Resources.Load<GameObject>("Prefabs/Scenes/" + name);
@@ -199,11 +199,14 @@ public static class Player
         return sb.ToString();
     }
 
-    static void Describe(Transform t, StringBuilder sb, string indent)
+    /// <param name="shown">Whether the nearest canvas above is enabled (Shown, carried down).</param>
+    static void Describe(Transform t, StringBuilder sb, string indent, bool shown = false)
     {
         var go = t.gameObject;
+        var canvas = go.GetComponent<Canvas>();
+        if (canvas != null) shown = canvas.enabled;
         string item = null;
-        if (!Shown(t)) item = null;
+        if (!shown) item = null;
         else if (go.GetComponent<Menu>() != null) item = "[" + go.name + "]";
         else if (go.GetComponent<MapButton>() != null) item = "<" + go.name + " " + go.GetComponent<MapButton>().buttonState + ">";
         else if (go.GetComponent<Button>() != null) item = "<" + go.name + ">";
@@ -218,7 +221,7 @@ public static class Player
         }
         foreach (Transform child in t)
         {
-            if (child.gameObject.activeSelf) Describe(child, sb, indent);
+            if (child.gameObject.activeSelf) Describe(child, sb, indent, shown);
         }
     }
 

@@ -12,7 +12,7 @@ using Xunit;
 /// </summary>
 public abstract class BoardCase : System.IDisposable
 {
-    public void Dispose()
+    public virtual void Dispose()
     {
         ServerData.gameType = GameType.PopSpinner;
         Game.instance = null;

@@ -44,11 +44,7 @@ public class DailyWordTests : BoardCase
 
     static bool LetterOnBoard()
     {
-        BoardState s = Game.instance.board.state;
-        for (int y = 0; y < s.height; y++)
-            for (int x = 0; x < s.width; x++)
-                if (Piece(s, x, y) && s.GetCell(x, y, Z).blockType == BlockType.Letter) return true;
-        return false;
+        return Kit.Count(Game.instance.board, c => c.blockType == BlockType.Letter) > 0;
     }
 
     /// <summary>Pops red groups (as level 1's tutorial asks) until the screen shows that text.</summary>

@@ -2,19 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using Facebook.Unity;
 using GameAnalyticsSDK;
 using UnityEngine;
 using UnityEngine.Analytics;
 using Xunit;
-using Object = UnityEngine.Object;
 
 /// <summary>
 /// Issue 9: the game's events reach GameAnalytics, Facebook and Unity Analytics through
 /// MetricsManager as Loader.prefab builds it, each test on a fresh data folder.
 /// </summary>
-public class MetricsTests : IDisposable
+public class MetricsTests : BoardCase
 {
     /// <summary>A service that records what reaches it.</summary>
     class Probe : UAMetricsService
@@ -27,25 +25,20 @@ public class MetricsTests : IDisposable
         public override void NotifySpendLife() { throw new InvalidOperationException("probe fault"); }
     }
 
-    static string Here([CallerFilePath] string f = "") { return f; }
-
     public MetricsTests()
     {
-        Engine.ResourcesPath = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(Here()), "../Assets/Resources"));
-        Engine.Reset();
-        Engine.DataPath = Path.Combine(Path.GetTempPath(), "metrics-" + Guid.NewGuid().ToString("N"));
-        Engine.Log = TextWriter.Null;
+        PlayerKit.Prepare();
+        Engine.DataPath = PlayerKit.data;
         FB.LogOut();
         Clear();
     }
 
-    public void Dispose()
+    public override void Dispose()
     {
         FB.LogOut();
         CloudUser.LogOut();
         Engine.Log = null;
-        Engine.Reset();
-        ServerData.gameType = GameType.PopSpinner;
+        base.Dispose();
         if (ServerData.settings != null) ServerData.settings.Remove("MetricsOff");
         if (Directory.Exists(Engine.DataPath)) Directory.Delete(Engine.DataPath, true);
     }
@@ -113,7 +106,7 @@ public class MetricsTests : IDisposable
     public void SessionAndDeviceYearReachOnlyAndroidServices()
     {
         // The loader scene as the player builds it, with Facebook's flag cleared before Start.
-        foreach (Transform c in Resources.Load<GameObject>("Prefabs/Scenes/Loader").transform) Object.Instantiate(c.gameObject).name = c.name;
+        Player.BuildScene("Loader");
         Manager.GetComponent<FBMetricsService>().android = false;
         Probe on = AddProbe(true), off = AddProbe(false);
         Engine.Step(0.1f);

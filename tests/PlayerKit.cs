@@ -12,12 +12,18 @@ static class PlayerKit
 
     public static void Launch(GameType gameType = GameType.PopSpinner, string dataFolder = null)
     {
+        Prepare(gameType, dataFolder);
+        Player.Start(data);
+    }
+
+    /// <summary>All of Launch but the start: a clean engine, quiet, with the game's resources.</summary>
+    public static void Prepare(GameType gameType = GameType.PopSpinner, string dataFolder = null)
+    {
         Engine.Reset();
         Engine.Log = TextWriter.Null;
         Engine.ResourcesPath = Path.Combine(Repository(), "Assets", "Resources");
         ServerData.gameType = gameType;
         data = dataFolder ?? Path.Combine(Path.GetTempPath(), "game-test-" + Path.GetRandomFileName());
-        Player.Start(data);
     }
 
     static string Repository([CallerFilePath] string self = "")

@@ -9,7 +9,7 @@ using Xunit;
 /// Facebook login, the cloud save, friends on the map and requests, run as the player does; two
 /// users are two launches with their own data folders sharing the Facebook and Firebase files.
 /// </summary>
-public class SocialTests : BoardCase, System.IDisposable
+public class SocialTests : BoardCase
 {
     readonly string store = Path.Combine(Path.GetTempPath(), "social-" + Path.GetRandomFileName());
 
@@ -47,7 +47,7 @@ public class SocialTests : BoardCase, System.IDisposable
         FirebaseAgent.friendScoreRequests = null;
     }
 
-    new public void Dispose()
+    public override void Dispose()
     {
         base.Dispose();
         NewProcess();

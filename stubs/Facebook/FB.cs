@@ -99,11 +99,6 @@ namespace Facebook.Unity
             });
         }
 
-        public static void LogInWithPublishPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null)
-        {
-            LogInWithReadPermissions(permissions, callback);
-        }
-
         public static void LogOut()
         {
             AccessToken.CurrentAccessToken = null;

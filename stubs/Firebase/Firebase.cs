@@ -144,7 +144,7 @@ namespace Frozen
         static string treeFile;
         static DateTime treeTime;
 
-        static LocalTree() { ServicePump.everyFrame += () => { if (Reload()) Check(); }; }
+        static LocalTree() { ServicePump.everyFrame += () => { if (listeners.Count > 0 && Reload()) Check(); }; }
 
         /// <summary>Reads the file if another writer changed it (or the path changed); true if it did.</summary>
         static bool Reload()

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Animation, AnimationState and AnimationClip: a legacy clip player that keeps its clips
-// (one AnimationState each, enumerable), records what Play started and reports isPlaying from scaled time.
+// (one AnimationState each, enumerable), plays one at a time and reports isPlaying from scaled time.
 using System.Collections;
 using System.Collections.Generic;
 namespace UnityEngine
@@ -23,14 +23,6 @@ namespace UnityEngine
     public class Animation : Behaviour, IEnumerable
     {
         List<AnimationState> states = new List<AnimationState>();   // not readonly: Instantiate copies the clips
-        /// <summary>Stand-in only: the name of the last clip Play started.</summary>
-        public string lastPlayed;
-
-        public void AddClip(AnimationClip clip, string newName)
-        {
-            states.RemoveAll(s => s.name == newName);
-            states.Add(new AnimationState { name = newName, clip = clip });
-        }
 
         /// <summary>Starts the named clip and stops the others; false when there is no such clip.</summary>
         public bool Play(string animation)
@@ -40,7 +32,6 @@ namespace UnityEngine
             foreach (var s in states) s.enabled = false;
             st.enabled = true;
             st.startTime = Time.time;
-            lastPlayed = animation;
             return true;
         }
         public void Stop() { foreach (var s in states) s.enabled = false; }

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Animator, AnimatorStateInfo and RuntimeAnimatorController: keeps the parameters the
-// scripts set and a current state that Play places and Update advances; no state machine runs, nothing is drawn.
+// scripts set and a current state that Play places; no state machine runs (triggers and Update change nothing), nothing is drawn.
 using System.Collections.Generic;
 namespace UnityEngine
 {
@@ -8,17 +8,13 @@ namespace UnityEngine
     public struct AnimatorStateInfo
     {
         internal int nameHash;
-        internal float time;
         public int shortNameHash { get { return nameHash; } }
-        /// <summary>Seconds in the state over its length, which is one second here.</summary>
-        public float normalizedTime { get { return time; } }
         public bool IsName(string name) { return Animator.StringToHash(name) == nameHash; }
     }
 
     public class Animator : Behaviour
     {
         readonly Dictionary<int, object> parameters = new Dictionary<int, object>();
-        readonly HashSet<int> triggers = new HashSet<int>();
         AnimatorStateInfo state;
         public RuntimeAnimatorController runtimeAnimatorController;
 
@@ -39,21 +35,14 @@ namespace UnityEngine
         public void SetInteger(int id, int value) { parameters[id] = value; }
         public int GetInteger(string name) { return GetInteger(StringToHash(name)); }
         public int GetInteger(int id) { return Get<int>(id); }
-        public void SetFloat(string name, float value) { SetFloat(StringToHash(name), value); }
-        public void SetFloat(int id, float value) { parameters[id] = value; }
-        public float GetFloat(string name) { return GetFloat(StringToHash(name)); }
-        public float GetFloat(int id) { return Get<float>(id); }
         public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
-        public void SetTrigger(int id) { triggers.Add(id); }
+        public void SetTrigger(int id) { }
         public void ResetTrigger(string name) { ResetTrigger(StringToHash(name)); }
-        public void ResetTrigger(int id) { triggers.Remove(id); }
-        /// <summary>Stand-in only: whether a trigger is set and not yet reset.</summary>
-        public bool IsTriggerSet(int id) { return triggers.Contains(id); }
+        public void ResetTrigger(int id) { }
 
         /// <summary>Makes the named state current from its start.</summary>
         public void Play(string stateName) { state = new AnimatorStateInfo { nameHash = StringToHash(stateName) }; }
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return state; }
-        /// <summary>Advances the current state's time by dt seconds.</summary>
-        public void Update(float deltaTime) { state.time += deltaTime; }
+        public void Update(float deltaTime) { }
     }
 }

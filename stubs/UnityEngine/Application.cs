@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Application: the running app as seen by scripts; the things it would do
-// outside (open a URL, quit, call the page's JavaScript) are recorded for the player and tests.
+// outside (open a URL, quit) are recorded for the player and tests; ExternalEval does nothing.
 using System.Collections.Generic;
 namespace UnityEngine
 {
@@ -16,18 +16,16 @@ namespace UnityEngine
 
         /// <summary>Addresses passed to OpenURL, in order.</summary>
         public static readonly List<string> openedURLs = new List<string>();
-        /// <summary>Scripts passed to ExternalEval, in order.</summary>
-        public static readonly List<string> externalEvals = new List<string>();
         /// <summary>Set by Quit; the player ends when it sees it.</summary>
         public static bool quitRequested { get; internal set; }
 
         public static void OpenURL(string url) { openedURLs.Add(url); Debug.Log("OpenURL " + url); }
-        public static void ExternalEval(string script) { externalEvals.Add(script); }
+        public static void ExternalEval(string script) { }
         public static void Quit() { quitRequested = true; }
 
         internal static void Reset()
         {
-            openedURLs.Clear(); externalEvals.Clear(); quitRequested = false; targetFrameRate = -1;
+            openedURLs.Clear(); quitRequested = false; targetFrameRate = -1;
             internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
         }
     }

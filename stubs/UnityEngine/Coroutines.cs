@@ -43,7 +43,6 @@ namespace UnityEngine
 
         internal MonoBehaviour owner;
         internal IEnumerator routine;
-        internal string methodName;
         internal bool done;
         // what it waits for
         int readyFrame;
@@ -53,9 +52,9 @@ namespace UnityEngine
         Func<bool> until;
         Coroutine waiter;   // the coroutine waiting for this one to end
 
-        internal static Coroutine Begin(MonoBehaviour owner, IEnumerator routine, string methodName)
+        internal static Coroutine Begin(MonoBehaviour owner, IEnumerator routine)
         {
-            var co = new Coroutine { owner = owner, routine = routine, methodName = methodName };
+            var co = new Coroutine { owner = owner, routine = routine };
             owner.coroutines.Add(co);
             running.Add(co);
             co.Advance();
@@ -92,7 +91,7 @@ namespace UnityEngine
                 case Coroutine c: until = () => c.done; c.waiter = this; break;
                 case AsyncOperation op: until = () => op.isDone; break;
                 case IEnumerator e:
-                    var child = Begin(owner, e, null);
+                    var child = Begin(owner, e);
                     until = () => child.done;
                     child.waiter = this;
                     break;

@@ -18,7 +18,7 @@ namespace UnityEngine
         /// <summary>Where Debug writes (standard output unless set; TextWriter.Null silences it).</summary>
         public static TextWriter Log { get { return log ?? Console.Out; } set { log = value; } }
 
-        /// <summary>Exceptions thrown by scripts during messages, coroutines and invokes (logged and
+        /// <summary>Exceptions thrown by scripts during messages and coroutines (logged and
         /// swallowed, as in Unity); cleared by Reset.</summary>
         public static readonly List<Exception> Errors = new List<Exception>();
 
@@ -62,12 +62,9 @@ namespace UnityEngine
         internal static int building;        // >0 while prefabs and clones are built outside the scene
         internal static bool inEndOfFrame;
         static readonly List<KeyValuePair<Object, float>> pendingDestroys = new List<KeyValuePair<Object, float>>();
-        static readonly List<Invoked> invokes = new List<Invoked>();
-
-        class Invoked { public MonoBehaviour target; public string method; public float due, repeat; }
 
         /// <summary>One frame: advances Time by the given seconds (scaled by Time.timeScale), calls Start
-        /// on new behaviours, Update, due Invokes, resumes coroutines, LateUpdate, OnGUI, end-of-frame
+        /// on new behaviours, Update, resumes coroutines, LateUpdate, OnGUI, end-of-frame
         /// coroutines, then applies due Destroys and pending scene loads; keys pressed last only this frame.</summary>
         public static void Step(float seconds)
         {
@@ -76,11 +73,11 @@ namespace UnityEngine
             Time.time += Time.deltaTime;
 
             RunStarts();
-            foreach (var c in scripted.ToArray()) if (Runs(c)) Send(c, "Update");
-            RunInvokes();
+            var frame = scripted.ToArray();
+            foreach (var c in frame) if (Runs(c)) Send(c, "Update");
             Coroutine.RunAll(false);
-            foreach (var c in scripted.ToArray()) if (Runs(c)) Send(c, "LateUpdate");
-            foreach (var c in scripted.ToArray()) if (Runs(c)) Send(c, "OnGUI");
+            foreach (var c in frame) if (Runs(c)) Send(c, "LateUpdate");
+            foreach (var c in frame) if (Runs(c)) Send(c, "OnGUI");
             inEndOfFrame = true;
             try { Coroutine.RunAll(true); } finally { inEndOfFrame = false; }
             ApplyDestroys();
@@ -89,18 +86,14 @@ namespace UnityEngine
             Input.EndFrame();
         }
 
-        /// <summary>Sends OnApplicationPause(paused) to the active scripts, as a device does on leaving and
-        /// returning to the app.</summary>
-        public static void Pause(bool paused) { SendToAll("OnApplicationPause", paused); }
-
-        /// <summary>For tests: destroys every object (with OnDisable/OnDestroy), drops coroutines, invokes
-        /// and pending work, sets time back to 0 and clears scene callbacks, loaded resources, input, screen
+        /// <summary>For tests: destroys every object (with OnDisable/OnDestroy), drops coroutines and
+        /// pending work, sets time back to 0 and clears scene callbacks, loaded resources, input, screen
         /// and recorded Application calls. DataPath and ResourcesPath stay.</summary>
         public static void Reset()
         {
             building = 0;
             foreach (var go in objects.ToArray()) if (!go.destroyed && go.transform.parentT == null) DestroyNow(go);
-            objects.Clear(); scripted.Clear(); Coroutine.running.Clear(); invokes.Clear(); pendingDestroys.Clear();
+            objects.Clear(); scripted.Clear(); Coroutine.running.Clear(); pendingDestroys.Clear();
             Time.time = Time.deltaTime = 0f;
             Time.frameCount = 0; Time.timeScale = 1f;
             SceneManager.Reset(); Resources.ClearCache(); PlayerPrefs.Unload(); Input.Reset(); Application.Reset(); Screen.Reset();
@@ -220,7 +213,7 @@ namespace UnityEngine
                 foreach (var c in go.components.ToArray())
                 {
                     if (c.enableSent) Disable(c);
-                    if (c is MonoBehaviour mb) { mb.StopAllCoroutines(); CancelInvoke(mb, null); }
+                    if (c is MonoBehaviour mb) mb.StopAllCoroutines();
                 }
             foreach (var go in tree)
             {
@@ -241,7 +234,7 @@ namespace UnityEngine
         static void DestroyComponent(Component c)
         {
             if (c.enableSent) Disable(c);
-            if (c is MonoBehaviour mb) { mb.StopAllCoroutines(); CancelInvoke(mb, null); }
+            if (c is MonoBehaviour mb) mb.StopAllCoroutines();
             if (c.awoken) Send(c, "OnDestroy");
             c.destroyed = true;
             c.gameObject.components.Remove(c);
@@ -253,33 +246,6 @@ namespace UnityEngine
         {
             foreach (var go in objects.ToArray())
                 if (!go.destroyed && go.transform.parentT == null && !go.keepOnLoad) DestroyNow(go);
-        }
-
-        // ---- invoke ----
-        internal static void AddInvoke(MonoBehaviour target, string method, float time, float repeat)
-        {
-            invokes.Add(new Invoked { target = target, method = method, due = Time.time + time, repeat = repeat });
-        }
-        internal static void CancelInvoke(MonoBehaviour target, string method)
-        {
-            invokes.RemoveAll(i => i.target == (object)target && (method == null || i.method == method));
-        }
-        internal static bool IsInvoking(MonoBehaviour target, string method)
-        {
-            return invokes.Exists(i => i.target == (object)target && (method == null || i.method == method));
-        }
-        static void RunInvokes()
-        {
-            foreach (var inv in invokes.ToArray())
-            {
-                if (!invokes.Contains(inv)) continue;
-                if (inv.target.destroyed) { invokes.Remove(inv); continue; }
-                if (Time.time < inv.due) continue;
-                if (inv.repeat > 0f) inv.due += inv.repeat; else invokes.Remove(inv);
-                var m = FindMethod(inv.target.GetType(), inv.method, 0);
-                if (m == null) Debug.LogError("Trying to Invoke method: " + inv.target.GetType().Name + "." + inv.method + " couldn't be called.");
-                else Call(inv.target, m, null);
-            }
         }
 
         // ---- messages by name ----

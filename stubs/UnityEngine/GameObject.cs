@@ -75,50 +75,6 @@ namespace UnityEngine
 
         public T GetComponent<T>() { foreach (var c in components) if (c is T t) return t; return default(T); }
         public Component GetComponent(Type type) { foreach (var c in components) if (type.IsInstanceOfType(c)) return c; return null; }
-        public T[] GetComponents<T>() { var l = new List<T>(); foreach (var c in components) if (c is T t) l.Add(t); return l.ToArray(); }
-
-        public T GetComponentInChildren<T>(bool includeInactive = false)
-        {
-            var all = GetComponentsInChildren<T>(includeInactive);
-            return all.Length > 0 ? all[0] : default(T);
-        }
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false)
-        {
-            var l = new List<T>();
-            Collect(transform, includeInactive, l);
-            return l.ToArray();
-        }
-        static void Collect<T>(Transform t, bool includeInactive, List<T> into)
-        {
-            if (!includeInactive && !t.gameObject.activeInHierarchy) return;
-            foreach (var c in t.gameObject.components) if (c is T x) into.Add(x);
-            foreach (var child in t.children) Collect(child, includeInactive, into);
-        }
-        public T GetComponentInParent<T>()
-        {
-            for (var t = transform; t != null; t = t.parentT)
-                if (t.gameObject.activeInHierarchy) { var c = t.gameObject.GetComponent<T>(); if (c != null) return c; }
-            return default(T);
-        }
-
-        public bool CompareTag(string tag) { return this.tag == tag; }
-
-        // ---- messages ----
-        /// <summary>Calls the named method (any visibility, with the value if it takes one) on each component;
-        /// an error is logged if none has it. Inactive objects get nothing.</summary>
-        public void SendMessage(string methodName, object value = null)
-        {
-            if (inScene && !activeInHierarchy) return;
-            if (!Engine.SendMessage(this, methodName, value)) Debug.LogError("SendMessage " + methodName + " has no receiver!");
-        }
-        /// <summary>SendMessage to this object and every active descendant.</summary>
-        public void BroadcastMessage(string methodName, object parameter = null)
-        {
-            bool any = false;
-            foreach (var go in Tree())
-                if (!go.inScene || go.activeInHierarchy) any |= Engine.SendMessage(go, methodName, parameter);
-            if (!any) Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
-        }
 
         /// <summary>This object and its descendants, parents before children.</summary>
         internal List<GameObject> Tree()
@@ -144,11 +100,6 @@ namespace UnityEngine
                 while (i >= 0 && t != null && t.name == parts[i]) { t = t.parentT; i--; }
                 if (i < 0 && (!anchored || t == null)) return go;
             }
-            return null;
-        }
-        public static GameObject FindWithTag(string tag)
-        {
-            foreach (var go in Engine.objects) if (!go.destroyed && go.activeInHierarchy && go.tag == tag) return go;
             return null;
         }
     }
