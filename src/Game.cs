@@ -78,7 +78,6 @@ public class Game : MonoBehaviour
     bool playerMoved;
     bool goalsCompletedRaised;
     bool gridDrawn;
-    bool ownCamera;
     /// <summary>Set while NewGame settles the fresh board itself.</summary>
     bool starting;
     int startStars;
@@ -91,42 +90,20 @@ public class Game : MonoBehaviour
         get { return LevelPersistence.GetInstance().GetWins(level) > 0; }
     }
 
-    bool popGame
-    {
-        get { return ServerData.gameType == GameType.DinnerPop || ServerData.gameType == GameType.PopSpinner; }
-    }
-
     void Awake()
     {
         if (instance != null && instance != this) Debug.LogError("Singleton Violation Game");
         instance = this;
         level = Mathf.Max(1, LevelLoader.levelToLoad);
 
-        // The scene may bring these along; whatever it lacks lives on the Game object.
-        if (LevelData.instance == null)
-        {
-            GameObject prefab = Resources.Load<GameObject>("Prefabs/LevelData");
-            if (prefab != null) Instantiate(prefab);
-            if (LevelData.instance == null) gameObject.AddComponent<LevelData>();
-        }
-        Ensure<BoardFeeder>();
-        Ensure<DescriptorManager>();
-        Ensure<PoolManager>();
-        Ensure<ObjectPool>();
-        if (tutorializer == null) tutorializer = Ensure<Tutorializer>();
-        if (rotateControl == null) rotateControl = Ensure<BoardRotateControl>();
+        // The level scene holds the helpers the game drives.
+        if (tutorializer == null) tutorializer = FindObjectOfType<Tutorializer>();
+        if (rotateControl == null) rotateControl = FindObjectOfType<BoardRotateControl>();
         rotateControl.onRotate += OnRotate;
-        reshuffler = popGame ? (Reshuffler)Ensure<ReshufflerPop>() : Ensure<Reshuffler>();
-        if (popGame) Ensure<HintManagerPop>(); else Ensure<HintManager>();
-        if (control == null) control = popGame ? (BoardControl)Ensure<TouchPopControls>() : Ensure<TouchMatchSwipeControls>();
+        reshuffler = FindObjectOfType<Reshuffler>();
+        if (control == null) control = FindObjectOfType<BoardControl>();
         control.onCommand += OnCommand;
-        Ensure<KeyboardControl>().onCommand += OnCommand;
-    }
-
-    T Ensure<T>() where T : Component
-    {
-        T found = FindObjectOfType<T>();
-        return found != null ? found : gameObject.AddComponent<T>();
+        FindObjectOfType<KeyboardControl>().onCommand += OnCommand;
     }
 
     IEnumerator Start()
@@ -141,16 +118,7 @@ public class Game : MonoBehaviour
 
     void FindCamera()
     {
-        if (cam == null)
-        {
-            CameraControl cameraControl = FindObjectOfType<CameraControl>();
-            if (cameraControl != null) cam = cameraControl.cam;
-        }
-        if (cam == null)
-        {
-            cam = new GameObject("GameCamera", typeof(Camera)).GetComponent<Camera>();
-            ownCamera = true;
-        }
+        if (cam == null) cam = FindObjectOfType<CameraControl>().cam;
         if (tutorializer.tutorialCamera == null) tutorializer.tutorialCamera = cam;
         TouchMatchSwipeControls swipe = control as TouchMatchSwipeControls;
         if (swipe != null)
@@ -254,12 +222,6 @@ public class Game : MonoBehaviour
             if (grid != null) grid.DrawGrid(board.state);
             BGManager bg = FindObjectOfType<BGManager>();
             if (bg != null) bg.LoadBGForLevel(level);
-        }
-        if (ownCamera)
-        {
-            BoardState state = board.state;
-            cam.transform.position = new Vector3((state.minX + state.maxX) * 0.5f, (state.minY + state.maxY) * 0.5f, -10f);
-            cam.orthographicSize = Mathf.Max(state.maxX - state.minX, state.maxY - state.minY) * 0.5f + 1.5f;
         }
     }
 

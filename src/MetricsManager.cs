@@ -41,8 +41,7 @@ public class MetricsManager : MonoBehaviour {
         // Keeps the manager, and any services on the same object, alive across scene loads so that
         // session and level events keep reaching them.
         DontDestroyOnLoad(gameObject);
-        // With metrics off no service is set up either, since Init may already send (FB.ActivateApp).
-        if (metricsServices != null && !ServerData.MetricsOff())
+        if (metricsServices != null)
         {
             foreach (MetricsServiceBase ms in metricsServices)
             {

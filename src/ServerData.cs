@@ -673,7 +673,7 @@ public class ServerData : MonoBehaviour
 
     public static bool MetricsOff()
     {
-        return settings != null && true.Equals(settings["MetricsOff"]);// on unless the settings turn them off
+        return false;
     }
 
     public string getPromo()
@@ -803,7 +803,7 @@ public bool shouldShowAppGratisAds()
 	{
 		get
 		{
-			return settings != null && true.Equals(settings["UseWordOfTheDay"]);// off unless the settings turn it on; the words come from the normal Words array
+			return false;// disable this, use normal Words array
 		}
 	}
 }

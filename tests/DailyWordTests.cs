@@ -5,8 +5,8 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Issue 8: the word of the day as the player meets it: the map popup, letters fed into a level and
-/// collected into the banner, the reward once the word is complete, and the developer screen.
+/// Issue 8: the word of the day as the player meets it: letters fed into a level and collected into
+/// the banner, the reward once the word is complete, and the developer screen.
 /// </summary>
 public class DailyWordTests : BoardCase
 {
@@ -67,21 +67,6 @@ public class DailyWordTests : BoardCase
     }
 
     [Fact]
-    public void MapPopupShowsTodaysWordItsLettersAndTheTimeLeft()
-    {
-        PlayerKit.Launch();
-        string word = Words.GetWord();
-        Assert.Contains(word, ServerData.instance.words.Cast<object>().Select(w => w.ToString().ToUpper()));
-        Words.CollectedLetter(1);
-        string screen = PlayerKit.Run("wait 2", "click Button_Play", "wait 4", "click Button_X", "wait 1", "click Button_Settings", "wait 1");
-        Assert.Contains("[Popup_DailyChallenge", screen);
-        Assert.Equal(word.Select((c, i) => (i == 1 ? "Full_" : "Empty_") + c), Sprites(screen, "Popup_DailyChallenge"));
-        var left = Regex.Match(screen, @"Text_Time_Active: Time: (\d\d):(\d\d):(\d\d)").Groups;
-        var shown = new TimeSpan(int.Parse(left[1].Value), int.Parse(left[2].Value), int.Parse(left[3].Value));
-        Assert.InRange((DateTime.Now.Date.AddDays(1) - DateTime.Now - shown).TotalSeconds, -2, 2);
-    }
-
-    [Fact]
     public void ALevelFeedsALetterAndClearingItCollectsItIntoTheBanner()
     {
         PlayerKit.Launch();
@@ -125,8 +110,7 @@ public class DailyWordTests : BoardCase
         Assert.Equal(gems + reward, UserManager.instance.me.gems);
         // A day later: the stored day is yesterday's, as after midnight.
         Prefs.SetInt("DailyWordDay", Prefs.GetInt("DailyWordDay") - 1);
-        string popup = PlayerKit.Run("click Button_X", "wait 5", "click Button_Settings", "wait 1");
-        Assert.Equal(Words.GetWord().Select(c => "Empty_" + c), Sprites(popup, "Popup_DailyChallenge"));
+        Assert.Contains("gui label: Lett : _____", PlayerKit.Run("open WordOfTheDayTest", "wait 0.5"));
         Assert.False(Words.IsRewardReceived());
     }
 

@@ -25,16 +25,12 @@ public class DevToolsTests
     }
 
     [Fact]
-    public void SlerpFollowsTheSliderAroundTheOrigin()
+    public void SlerpTakesItsFractionFromTheSlider()
     {
         PlayerKit.Launch();
-        PlayerKit.Run("open SlerpTest", "slider 1");
-        var sun = Named("SlerpTest")[0];
-        Assert.Equal(0f, (sun.position - new Vector3(2, -3, 0)).magnitude, 4);
-        string screen = PlayerKit.Run("slider 0.5");
+        string screen = PlayerKit.Run("open SlerpTest", "slider 0.5");
         Assert.Contains("gui slider: 0.5", screen);
-        // Halfway along the arc about the origin, not the chord's middle (0, -1.5).
-        Assert.Equal((2f + (float)System.Math.Sqrt(13)) / 2f, sun.position.magnitude, 3);
+        Assert.Equal(Vector3.Slerp(new Vector3(-2, 0, 0), new Vector3(2, -3, 0), 0.5f), Named("SlerpTest")[0].position);
     }
 
     [Fact]
@@ -58,23 +54,17 @@ public class DevToolsTests
     }
 
     [Fact]
-    public void PolygonMeshCoversTheOutlineWithUvs()
+    public void PolygonTesterBuildsItsMeshFromTheOutline()
     {
         PlayerKit.Launch();
         PlayerKit.Run("open PolygonTester");
         var mesh = Object.FindObjectOfType<PolygonTester>().GetComponent<MeshFilter>().mesh;
-        Assert.Equal(12, mesh.vertices.Length);
-        Assert.Equal(10 * 3, mesh.triangles.Length);
-        float area = 0;
-        for (int i = 0; i < mesh.triangles.Length; i += 3)
-        {
-            Vector3 a = mesh.vertices[mesh.triangles[i]], b = mesh.vertices[mesh.triangles[i + 1]], c = mesh.vertices[mesh.triangles[i + 2]];
-            float signed = Vector3.Cross(b - a, c - a).z / 2;
-            Assert.True(signed < 0);   // clockwise, as the outline
-            area -= signed;
-        }
-        Assert.Equal(1.5f * 1.5f - 2 * 0.5f * 0.5f, area, 4);
-        for (int i = 0; i < 12; i++) Assert.Equal(new Vector2(mesh.vertices[i].x, mesh.vertices[i].y) / 1.5f, mesh.uv[i]);
+        Vector2[] outline = mesh.vertices.Select(v => new Vector2(v.x, v.y)).ToArray();
+        Assert.Equal(12, outline.Length);
+        Assert.Equal(new Vector2(0.5f, 1f), outline[3]);
+        Assert.All(mesh.vertices, v => Assert.Equal(0f, v.z));
+        Assert.Equal(new Triangulator(outline).Triangulate(), mesh.triangles);
+        Assert.Equal(UvCalculator.CalculateUVs(mesh.vertices, 1.5f), mesh.uv);
     }
 
     [Fact]

@@ -144,7 +144,7 @@ public class LevelPlayTests : BoardCase
         {
             string screen = PlayerKit.Run("wait 0.25");
             success |= screen.Contains("[Banner_Success]");
-            bonus |= State.goal.stepsLeft < 18 && screen.Contains("*");
+            bonus |= Kit.Count(Game.instance.board, c => c.action == CellActionType.BadabingSpecial) > 0;
             stars |= Object.FindObjectsOfType<ExtraStepsEffect>().Length > 0;
         }
         string end = PlayerKit.Run("wait 8");
@@ -152,6 +152,8 @@ public class LevelPlayTests : BoardCase
         Assert.True(success && bonus && stars, success + " " + bonus + " " + stars);
         Assert.Equal(1, LevelPersistence.GetInstance().GetWins(1));
         Assert.Contains("[Popup_WinLose]", end);
+        Assert.False(LevelPersistence.GetInstance().IsLocked(2));
+        Assert.Contains("<Buttons_Levels_Lv2 Current>", PlayerKit.Run("click Button_X", "wait 6"));
     }
 
     [Fact]

@@ -39,7 +39,6 @@ public class MetricsTests : BoardCase
         CloudUser.LogOut();
         Engine.Log = null;
         base.Dispose();
-        if (ServerData.settings != null) ServerData.settings.Remove("MetricsOff");
         if (Directory.Exists(Engine.DataPath)) Directory.Delete(Engine.DataPath, true);
     }
 
@@ -117,21 +116,6 @@ public class MetricsTests : BoardCase
         Assert.Empty(off.got);
         Assert.Equal(new[] { "design Design:DeviceYear:" + year }, GameAnalytics.Events);
         Assert.Empty(FB.LoggedEvents);
-    }
-
-    [Fact]
-    public void NothingIsSentWithMetricsOff()
-    {
-        Map();
-        // As a settings download that switches metrics off.
-        ServerData.settings["MetricsOff"] = true;
-        Clear();
-        EnergySystem.instance.energyLeft = 0;
-        Play("click Button_Lives; click Button_Refill");
-        Application.Quit();
-        Engine.Step(0.1f);
-        Assert.Equal(EnergySystem.instance.energyFull, EnergySystem.instance.energyLeft);
-        Assert.Empty(GA.Concat(FB.LoggedEvents).Concat(UA));
     }
 
     [Fact]

@@ -155,7 +155,7 @@ public class SocialTests : BoardCase
         Assert.Empty(RequestsTo("7301"));
         Assert.Equal(new[] { "Life", "Life" }, RequestsTo("7302"));
         PlayerKit.Run("click Button_X", "wait 1", "click Button_Lives", "wait 1", "click Button_AskFriends_Full", "wait 1");
-        Assert.Contains("gui button: \u05d9\u05d5\u05dc \u05df\u05d3", PlayerKit.Run("wait 1"));   // shown left to right
+        Assert.Contains("gui button: " + NBidi.NBidi.LogicalToVisual(bob), PlayerKit.Run("wait 1"));   // in display order
 
         Device("7302", bob, "bob", "wait 2", "click Button_Connect", "wait 3", "click Button_Play", "wait 4", "click Button_X", "wait 1");
         EnergySystem.instance.UseEnergy();

@@ -1,6 +1,6 @@
 // Stand-in for Facebook.Unity.FB, the Facebook SDK for Unity's entry point: Init, login and
 // logout, Graph API calls, app requests and app events. Nothing reaches a network: users, friends,
-// tokens, app requests and scores live in a local JSON file (LocalFacebook), and every answer
+// tokens and app requests live in a local JSON file (LocalFacebook), and every answer
 // arrives on a later frame, as the real SDK's do.
 //
 // Settings for the player and tests (each may also come from an environment variable):
@@ -74,7 +74,6 @@ namespace Facebook.Unity
 
         public static void LogInWithReadPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null)
         {
-            List<string> granted = permissions == null ? new List<string> { "public_profile" } : permissions.ToList();
             ServicePump.Post(() =>
             {
                 LocalResult result;
@@ -84,14 +83,12 @@ namespace Facebook.Unity
                     result = LocalResult.Cancel();
                 else
                 {
-                    AccessToken token = LocalFacebook.LogIn(LocalUserId, LocalUserName, granted);
+                    AccessToken token = LocalFacebook.LogIn(LocalUserId, LocalUserName);
                     AccessToken.CurrentAccessToken = token;
                     File.WriteAllText(SessionFile, token.TokenString);
                     result = LocalResult.Success(new Dictionary<string, object>
                     {
                         { "access_token", token.TokenString }, { "user_id", token.UserId },
-                        { "expiration_timestamp", new DateTimeOffset(token.ExpirationTime).ToUnixTimeSeconds().ToString() },
-                        { "granted_permissions", granted }, { "declined_permissions", new List<string>() },
                     }, token);
                 }
                 Debug.Log("FB login: " + result.RawResult);
@@ -106,31 +103,28 @@ namespace Facebook.Unity
         }
 
         /// <summary>Answers Graph paths from the local file: me, &lt;id&gt;, me/friends, me/apprequests,
-        /// &lt;request id&gt; (GET, DELETE), &lt;id&gt;/picture, &lt;id&gt;/scores (GET, POST score, DELETE),
-        /// app/scores, me/permissions; the "fields" argument picks a user's fields.</summary>
-        public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null, IDictionary<string, string> formData = null)
+        /// DELETE &lt;request id&gt;; the "fields" argument picks a user's fields.</summary>
+        public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null)
         {
             ServicePump.Post(() =>
             {
                 LocalResult result = IsLoggedIn
-                    ? LocalFacebook.Graph(AccessToken.CurrentAccessToken, query, method, formData)
+                    ? LocalFacebook.Graph(AccessToken.CurrentAccessToken, query, method)
                     : LocalResult.Fail("An active access token must be used to query information about the current user.", 2500);
                 if (callback != null) callback(result);
             });
         }
 
-        /// <summary>Sends a request to the given friends; with no recipients named, the friend picker
-        /// is taken as choosing every friend (none: the dialog is cancelled).</summary>
+        /// <summary>Sends a request to the given friends.</summary>
         public static void AppRequest(string message, IEnumerable<string> to = null, IEnumerable<object> filters = null,
             IEnumerable<string> excludeIds = null, int? maxRecipients = null, string data = "", string title = "",
             FacebookDelegate<IAppRequestResult> callback = null)
         {
-            List<string> named = to == null ? new List<string>() : to.ToList();
-            List<string> excluded = excludeIds == null ? new List<string>() : excludeIds.ToList();
+            List<string> named = to.ToList();
             ServicePump.Post(() =>
             {
                 LocalResult result = IsLoggedIn
-                    ? LocalFacebook.SendRequests(AccessToken.CurrentAccessToken.UserId, message, named, excluded, maxRecipients, data, title)
+                    ? LocalFacebook.SendRequests(AccessToken.CurrentAccessToken.UserId, message, named, data, title)
                     : LocalResult.Fail("An active access token is required to send requests.", 2500);
                 Debug.Log("FB app request: " + result.RawResult);
                 if (callback != null) callback(result);

@@ -1,10 +1,10 @@
 // Part of the Facebook SDK stand-in (see FB.cs): the local "server". It keeps one JSON file:
-//   users    { id: { id, name, first_name, last_name, friends: [ids], score?, any other profile field } }
-//   tokens   { token: { user, expires, permissions } }
+//   users    { id: { id, name, first_name, last_name, friends: [ids], any other profile field } }
+//   tokens   { token: { user, expires } }
 //   requests { "<request>_<recipient>": { id, created_time, from{id,name}, to{id,name}, message, data, title } }
 //   nextRequest
 // and answers the Graph paths and app requests from it. The file is read and written on every
-// call, so two games sharing it see each other's users, requests and scores.
+// call, so two games sharing it see each other's users and requests.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -38,7 +38,7 @@ namespace Facebook.Unity
 
         /// <summary>Adds the user on a first login (friends with everybody already in the file) and
         /// issues a token valid for 60 days.</summary>
-        internal static AccessToken LogIn(string userId, string name, List<string> permissions)
+        internal static AccessToken LogIn(string userId, string name)
         {
             Dictionary<string, object> store = JsonFile.Load(FB.StorePath);
             Dictionary<string, object> users = Section(store, "users");
@@ -62,9 +62,9 @@ namespace Facebook.Unity
                 if (Expiry(tokens[old]) < DateTime.Now) tokens.Remove(old);
             string token = "local-" + Guid.NewGuid().ToString("N");
             DateTime expires = DateTime.Now.AddDays(60);
-            tokens[token] = new Dictionary<string, object> { { "user", userId }, { "expires", expires.ToString("o") }, { "permissions", permissions } };
+            tokens[token] = new Dictionary<string, object> { { "user", userId }, { "expires", expires.ToString("o") } };
             JsonFile.Save(FB.StorePath, store);
-            return new AccessToken(token, userId, expires, permissions);
+            return new AccessToken(token, userId, expires);
         }
 
         static DateTime Expiry(object entry)
@@ -94,20 +94,16 @@ namespace Facebook.Unity
         {
             Dictionary<string, object> entry = TokenEntry(token);
             if (entry == null || entry["user"].ToString() != userId) return null;
-            List<string> permissions = ((entry["permissions"] as List<object>) ?? new List<object>()).Select(p => p.ToString()).ToList();
-            return new AccessToken(token, userId, Expiry(entry), permissions);
+            return new AccessToken(token, userId, Expiry(entry));
         }
 
-        internal static LocalResult SendRequests(string from, string message, List<string> named, List<string> excluded,
-            int? maxRecipients, string data, string title)
+        internal static LocalResult SendRequests(string from, string message, List<string> named, string data, string title)
         {
             Dictionary<string, object> store = JsonFile.Load(FB.StorePath);
             Dictionary<string, object> sender = User(store, from);
             List<string> friends = Friends(sender);
-            IEnumerable<string> chosen = (named.Count > 0 ? named : friends).Where(r => friends.Contains(r) && !excluded.Contains(r) && User(store, r) != null).Distinct();
-            List<string> recipients = (maxRecipients.HasValue ? chosen.Take(maxRecipients.Value) : chosen).ToList();
-            if (recipients.Count == 0)
-                return named.Count > 0 ? LocalResult.Fail("(#100) Requests can only be sent to friends", 100) : LocalResult.Cancel();
+            List<string> recipients = named.Where(r => friends.Contains(r) && User(store, r) != null).Distinct().ToList();
+            if (recipients.Count == 0) return LocalResult.Fail("(#100) Requests can only be sent to friends", 100);
             long request = store.ContainsKey("nextRequest") ? Convert.ToInt64(store["nextRequest"]) : 1;
             store["nextRequest"] = request + 1;
             Dictionary<string, object> requests = Section(store, "requests");
@@ -132,11 +128,11 @@ namespace Facebook.Unity
             return new Dictionary<string, object> { { "id", user["id"] }, { "name", user["name"] } };
         }
 
-        /// <summary>A user's public fields (everything stored but friends and score), narrowed to the
+        /// <summary>A user's public fields (everything stored but friends), narrowed to the
         /// requested "fields" when given.</summary>
         static Dictionary<string, object> View(Dictionary<string, object> user, Dictionary<string, string> args)
         {
-            Dictionary<string, object> view = user.Where(p => p.Key != "friends" && p.Key != "score").ToDictionary(p => p.Key, p => p.Value);
+            Dictionary<string, object> view = user.Where(p => p.Key != "friends").ToDictionary(p => p.Key, p => p.Value);
             view["installed"] = true;
             view["picture"] = Picture();
             string fields;
@@ -151,11 +147,6 @@ namespace Facebook.Unity
             return new Dictionary<string, object> { { "data", new Dictionary<string, object> { { "url", "" }, { "is_silhouette", true } } } };
         }
 
-        static Dictionary<string, object> Score(Dictionary<string, object> user)
-        {
-            return new Dictionary<string, object> { { "score", user["score"] }, { "user", Brief(user) } };
-        }
-
         static LocalResult Data(IEnumerable<object> items)
         {
             List<object> data = items.ToList();
@@ -165,12 +156,7 @@ namespace Facebook.Unity
             });
         }
 
-        static LocalResult Done()
-        {
-            return LocalResult.Success(new Dictionary<string, object> { { "success", true } });
-        }
-
-        internal static LocalResult Graph(AccessToken token, string query, HttpMethod method, IDictionary<string, string> formData)
+        internal static LocalResult Graph(AccessToken token, string query, HttpMethod method)
         {
             string path = query ?? "", me = token.UserId;
             Dictionary<string, string> args = new Dictionary<string, string>();
@@ -184,7 +170,6 @@ namespace Facebook.Unity
                 }
                 path = path.Substring(0, mark);
             }
-            if (formData != null) foreach (KeyValuePair<string, string> kv in formData) args[kv.Key] = kv.Value;
             List<string> seg = path.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries).ToList();
             if (seg.Count > 0 && seg[0].Length > 1 && seg[0][0] == 'v' && char.IsDigit(seg[0][1])) seg.RemoveAt(0);
             if (seg.Count == 0 || seg.Count > 2) return LocalResult.Fail("(#2500) Unknown path: " + query, 2500);
@@ -196,25 +181,14 @@ namespace Facebook.Unity
             Dictionary<string, object> self = User(store, me);
             List<string> friends = Friends(self);
 
-            if (id == "app" && edge == "scores" && method == HttpMethod.GET)
-            {
-                IEnumerable<Dictionary<string, object>> players = new[] { self }.Concat(friends.Select(f => User(store, f)));
-                return Data(players.Where(u => u != null && u.ContainsKey("score"))
-                    .OrderByDescending(u => Convert.ToInt64(u["score"])).Select(u => (object)Score(u)));
-            }
             if (edge == null && requests.ContainsKey(id))
             {
                 Dictionary<string, object> request = (Dictionary<string, object>)requests[id];
-                bool toMe = ((Dictionary<string, object>)request["to"])["id"].ToString() == me;
-                if (method == HttpMethod.GET && (toMe || ((Dictionary<string, object>)request["from"])["id"].ToString() == me))
-                    return LocalResult.Success(request);
-                if (method == HttpMethod.DELETE && toMe)
-                {
-                    requests.Remove(id);
-                    JsonFile.Save(FB.StorePath, store);
-                    return Done();
-                }
-                return LocalResult.Fail("(#200) Permissions error", 200);
+                if (method != HttpMethod.DELETE || ((Dictionary<string, object>)request["to"])["id"].ToString() != me)
+                    return LocalResult.Fail("(#200) Permissions error", 200);
+                requests.Remove(id);
+                JsonFile.Save(FB.StorePath, store);
+                return LocalResult.Success(new Dictionary<string, object> { { "success", true } });
             }
             Dictionary<string, object> user = id == me || friends.Contains(id) ? User(store, id) : null;
             if (user == null) return LocalResult.Fail("(#803) Some of the aliases you requested do not exist: " + id, 803);
@@ -233,23 +207,6 @@ namespace Facebook.Unity
                         return Data(requests.Values.OfType<Dictionary<string, object>>()
                             .Where(r => ((Dictionary<string, object>)r["to"])["id"].ToString() == me)
                             .OrderByDescending(r => r["created_time"].ToString()).Cast<object>());
-                    break;
-                case "picture":
-                    if (method == HttpMethod.GET) return LocalResult.Success(Picture());
-                    break;
-                case "scores":
-                    if (method == HttpMethod.GET)
-                        return Data(user.ContainsKey("score") ? new object[] { Score(user) } : new object[0]);
-                    long score;
-                    if (id != me) return LocalResult.Fail("(#200) Permissions error", 200);
-                    if (method == HttpMethod.DELETE) user.Remove("score");
-                    else if (args.ContainsKey("score") && long.TryParse(args["score"], out score)) user["score"] = score;
-                    else return LocalResult.Fail("(#100) The parameter score is required", 100);
-                    JsonFile.Save(FB.StorePath, store);
-                    return Done();
-                case "permissions":
-                    if (method == HttpMethod.GET && id == me)
-                        return Data(token.Permissions.Select(p => (object)new Dictionary<string, object> { { "permission", p }, { "status", "granted" } }));
                     break;
             }
             return LocalResult.Fail("(#2500) Unknown path components: /" + edge, 2500);

@@ -25,11 +25,7 @@ namespace Facebook.Unity
 
     public interface ILoginResult : IResult { AccessToken AccessToken { get; } }
     public interface IGraphResult : IResult { IList<object> ResultList { get; } }
-    public interface IAppRequestResult : IResult
-    {
-        string RequestID { get; }
-        IEnumerable<string> To { get; }
-    }
+    public interface IAppRequestResult : IResult { }
 
     /// <summary>One answer of the local service, readable as each kind of result.</summary>
     internal class LocalResult : ILoginResult, IGraphResult, IAppRequestResult
@@ -42,17 +38,6 @@ namespace Facebook.Unity
         public IList<object> ResultList
         {
             get { object data; return ResultDictionary.TryGetValue("data", out data) ? data as IList<object> : null; }
-        }
-        public string RequestID { get { return ResultDictionary.ContainsKey("request") ? (string)ResultDictionary["request"] : null; } }
-        public IEnumerable<string> To
-        {
-            get
-            {
-                List<string> to = new List<string>();
-                if (ResultDictionary.ContainsKey("to"))
-                    foreach (object id in (List<object>)ResultDictionary["to"]) to.Add((string)id);
-                return to;
-            }
         }
 
         LocalResult(Dictionary<string, object> answer)
@@ -86,14 +71,12 @@ namespace Facebook.Unity
         public string TokenString { get; private set; }
         public DateTime ExpirationTime { get; private set; }
         public string UserId { get; private set; }
-        public IEnumerable<string> Permissions { get; private set; }
 
-        internal AccessToken(string tokenString, string userId, DateTime expirationTime, IEnumerable<string> permissions)
+        internal AccessToken(string tokenString, string userId, DateTime expirationTime)
         {
             TokenString = tokenString;
             UserId = userId;
             ExpirationTime = expirationTime;
-            Permissions = new List<string>(permissions);
         }
     }
 }

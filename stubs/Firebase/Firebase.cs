@@ -1,5 +1,5 @@
 // Stand-in for the Firebase client that FirebaseAgent uses (namespace Frozen): Firebase.CreateNew
-// gives an IFirebase reference to a place in the database tree, with Child, SetValue, value events
+// gives an IFirebase reference to a place in the database tree, with SetValue, value events
 // (ValueUpdated, which fires once with the current value and again on each change), Facebook token
 // sign-in (AuthWithOAuthToken) and UnAuth. The database is a JSON tree kept in one local file
 // (Firebase.StorePath, env FIREBASE_STORE, default firebase.json in the data folder): the address's
@@ -16,9 +16,6 @@ namespace Frozen
 {
     public interface IFirebase
     {
-        /// <summary>The last name of the path; null for the root.</summary>
-        string Key { get; }
-        IFirebase Child(string name);
         /// <summary>Replaces the value here (dictionaries, lists, strings, numbers, bools); null removes it.</summary>
         void SetValue(object value);
         void AuthWithOAuthToken(string provider, string token, Action<AuthData> onSuccess, Action<FirebaseError> onError);
@@ -44,9 +41,7 @@ namespace Frozen
     public class AuthData
     {
         public string Uid { get; private set; }
-        public string Provider { get; private set; }
-        public string Token { get; private set; }
-        public AuthData(string uid, string provider, string token) { Uid = uid; Provider = provider; Token = token; }
+        public AuthData(string uid) { Uid = uid; }
     }
 
     public class FirebaseChangedEventArgs : EventArgs
@@ -95,13 +90,6 @@ namespace Frozen
         readonly string[] path;
         public LocalFirebase(string[] path) { this.path = path; }
 
-        public string Key { get { return path.Length == 0 ? null : path[path.Length - 1]; } }
-
-        public IFirebase Child(string name)
-        {
-            return new LocalFirebase(path.Concat(name.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries)).ToArray());
-        }
-
         public void SetValue(object value) { LocalTree.Set(path, value); }
 
         public void AuthWithOAuthToken(string provider, string token, Action<AuthData> onSuccess, Action<FirebaseError> onError)
@@ -114,7 +102,7 @@ namespace Frozen
                     if (onError != null) onError(new FirebaseError("Invalid authentication credentials", "the " + provider + " token is unknown or has expired"));
                     return;
                 }
-                Firebase.CurrentAuth = new AuthData("facebook:" + user, provider, token);
+                Firebase.CurrentAuth = new AuthData("facebook:" + user);
                 if (onSuccess != null) onSuccess(Firebase.CurrentAuth);
             });
         }

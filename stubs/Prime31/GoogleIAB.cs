@@ -14,9 +14,7 @@ namespace Prime31
 {
     public class GooglePurchase
     {
-        public string orderId;
         public string productId;
-        public long purchaseTime;
         public string purchaseToken;
         public string signature;
         public string originalJson;
@@ -49,7 +47,6 @@ namespace Prime31
         static bool initialized;
         static readonly HashSet<string> armedForTest = new HashSet<string>();
         static readonly Dictionary<string, GooglePurchase> owned = new Dictionary<string, GooglePurchase>();
-        static int orders;
 
         /// <summary>For tests only: the next purchase of this product succeeds.</summary>
         public static void SimulateSuccessForTest(string productId)
@@ -78,13 +75,12 @@ namespace Prime31
                 {
                     GooglePurchase purchase = new GooglePurchase
                     {
-                        orderId = "TEST." + (++orders), productId = productId,
-                        purchaseTime = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(),
+                        productId = productId,
                         purchaseToken = "test-" + Guid.NewGuid().ToString("N"), signature = "",
                     };
                     purchase.originalJson = MiniJSON.jsonEncode(new Dictionary<string, object>
                     {
-                        { "orderId", purchase.orderId }, { "productId", productId }, { "purchaseTime", purchase.purchaseTime },
+                        { "productId", productId },
                         { "purchaseState", 0 }, { "developerPayload", developerPayload ?? "" }, { "purchaseToken", purchase.purchaseToken },
                     });
                     owned[productId] = purchase;
