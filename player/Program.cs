@@ -4,6 +4,7 @@
 // steps frames at 1/60 s and turns typed commands into input:
 //   click NAME | tap X Y | swipe X Y DX DY | key NAME | open SCENE | wait SECONDS | screen | quit
 //   gui LABEL (clicks an OnGUI button by its label) | slider VALUE (the next OnGUI slider takes it)
+//   field TEXT (the next OnGUI text field takes the text, as typed into it)
 //   offline | online (sets Application.internetReachability, as the device's connection would)
 //   type NAME [TEXT] (puts the text, or nothing, in the active input field of that name)
 // In a level, X and Y are board cells (as `screen` prints them), elsewhere screen pixels.
@@ -86,12 +87,13 @@ public static class Player
             case "wait": Step(float.Parse(w[1], System.Globalization.CultureInfo.InvariantCulture)); break;
             case "gui": GUI.QueueClick(string.Join(" ", w.Skip(1))); Step(Frame * 2); GUI.ClearQueue(); break;
             case "slider": GUI.QueueSlider(float.Parse(w[1], System.Globalization.CultureInfo.InvariantCulture)); Step(Frame * 2); GUI.ClearQueue(); break;
+            case "field": GUI.QueueText(string.Join(" ", w.Skip(1))); Step(Frame * 2); GUI.ClearQueue(); break;
             case "offline": Application.internetReachability = NetworkReachability.NotReachable; Step(Frame * 2); break;
             case "online": Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork; Step(Frame * 2); break;
             case "type": Type(w[1], string.Join(" ", w.Skip(2))); Step(Frame * 2); break;
             case "screen": Console.Write(Screenshot()); break;
             case "quit": return false;
-            default: Console.WriteLine("? commands: click NAME, tap X Y, swipe X Y DX DY, key NAME, gui LABEL, slider VALUE, offline, online, type NAME [TEXT], open SCENE, wait SECONDS, screen, quit"); break;
+            default: Console.WriteLine("? commands: click NAME, tap X Y, swipe X Y DX DY, key NAME, gui LABEL, slider VALUE, field TEXT, offline, online, type NAME [TEXT], open SCENE, wait SECONDS, screen, quit"); break;
         }
         return true;
     }
@@ -162,15 +164,23 @@ public static class Player
         }
         var button = target.GetComponent<Button>();
         var toggle = target.GetComponent<Toggle>();
-        if (button != null) button.onClick.Invoke();
-        else if (toggle != null) toggle.isOn = !toggle.isOn;
-        else
+        // As Unity's event system, a handler's exception is logged and the game goes on.
+        try
         {
-            var trigger = target.GetComponent<EventTrigger>();
-            var pointer = new PointerEventData(EventSystem.current);
-            trigger.OnPointerDown(pointer);
-            trigger.OnPointerUp(pointer);
-            trigger.OnPointerClick(pointer);
+            if (button != null) button.onClick.Invoke();
+            else if (toggle != null) toggle.isOn = !toggle.isOn;
+            else
+            {
+                var trigger = target.GetComponent<EventTrigger>();
+                var pointer = new PointerEventData(EventSystem.current);
+                trigger.OnPointerDown(pointer);
+                trigger.OnPointerUp(pointer);
+                trigger.OnPointerClick(pointer);
+            }
+        }
+        catch (Exception e)
+        {
+            Engine.Report(e);
         }
     }
 

@@ -103,7 +103,8 @@ public class Game : MonoBehaviour
         reshuffler = FindObjectOfType<Reshuffler>();
         if (control == null) control = FindObjectOfType<BoardControl>();
         control.onCommand += OnCommand;
-        FindObjectOfType<KeyboardControl>().onCommand += OnCommand;
+        // The keyboard has no tutorial approval, as the touch controls ask: it waits while a tutorial runs.
+        FindObjectOfType<KeyboardControl>().onCommand += command => { if (!tutorializer.tutorialActive) OnCommand(command); };
     }
 
     IEnumerator Start()

@@ -83,6 +83,9 @@ public class MapWorldGroup : MonoBehaviour {
     }
 
     public void UpdateButtons() {
+        foreach (MapWorld world in worlds) {
+            StartCoroutine(world.UpdateButtons());
+        }
     }
 
     public void SetupBeforeAnimation(LevelSelect.UnlockAnimation unlockAnimation) {

@@ -42,6 +42,20 @@ public class SettingsButton : MonoBehaviour
 			mapper.toggleButtons["Button_Contact"].onValueChanged.AddListener(OnContactClick);
 	}
 
+	/// <summary>The panel's toggles outlive the menu that set them up: its listeners leave with it.</summary>
+	void OnDestroy()
+	{
+		if (mapper == null) return;
+		foreach (Toggle toggle in mapper.toggleButtons.Values)
+		{
+			toggle.onValueChanged.RemoveListener(OnSettingsClick);
+			toggle.onValueChanged.RemoveListener(OnLockOrientationClick);
+			toggle.onValueChanged.RemoveListener(OnPromoClick);
+			toggle.onValueChanged.RemoveListener(OnSFXClick);
+			toggle.onValueChanged.RemoveListener(OnContactClick);
+		}
+	}
+
 	public void Show()
 	{
 		AndroidButtonsHandler.SetOnBack(OnBack);

@@ -55,7 +55,10 @@ public class TutorialStep : MonoBehaviour
 
     public IEnumerator Show()
     {
+        int moved = Game.instance.board.state.goal.stepsMoved;
         yield return new WaitForSeconds(delay);
+        // A step whose move was made during the wait, or that is no longer the current one, has passed.
+        if (Game.instance.tutorializer.tStep != this || Game.instance.board.state.goal.stepsMoved != moved) yield break;
         showTime = Time.time;
         if (view == null && !string.IsNullOrEmpty(tutorialName)) view = Tutorial.MakeInstance(tutorialName);
         if (view != null)

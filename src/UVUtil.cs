@@ -73,7 +73,7 @@ public static class UVUtil
     }
 
     /// <summary>
-    /// Shows a native message box; with no native dialog to hand it is written to the log.
+    /// Stand-in for the device's native message box: with no native dialog here, the alert is written to the log.
     /// </summary>
     public static void ShowAlert(string title, string message, string button)
     {

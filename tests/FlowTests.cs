@@ -51,4 +51,24 @@ public class FlowTests : BoardCase
         Assert.Contains("<Button_SFX off>", PlayerKit.Run("wait 2"));
         Assert.True(ServerData.GetInstance().IsMute());
     }
+
+    [Fact]
+    public void FivePressesOfNewGameOpenEveryLevelOnTheShownMap()
+    {
+        PlayerKit.Launch();
+        PlayerKit.Run("wait 2", "click Button_Play", "wait 4", "click Button_X", "wait 1");
+        string map = PlayerKit.Run("click Button_NewGame", "click Button_NewGame", "click Button_NewGame", "click Button_NewGame", "click Button_NewGame", "wait 0.5");
+        Assert.DoesNotContain(" Future>", map);
+    }
+
+    [Fact]
+    public void AHandlerThatThrowsOnAClickIsLoggedAndTheGameGoesOn()
+    {
+        PlayerKit.Launch();
+        PlayerKit.Run("wait 2");
+        GameObject.Find("Button_Play").GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => throw new System.InvalidOperationException("handler fault"));
+        PlayerKit.Run("click Button_Play");
+        Assert.Contains(Engine.Errors, e => e.Message == "handler fault");
+        Assert.Contains("== scene LevelSelect", PlayerKit.Run("wait 4"));
+    }
 }

@@ -286,4 +286,35 @@ public class LevelPlayTests : BoardCase
         Assert.Contains(PoolManager.instance.bombEffectsPool.GetObject(), bombs);
         Assert.Contains((LineEffect)PoolManager.instance.verticalLinesPool.GetObject(), lines);
     }
+
+    [Fact]
+    public void ASwapMadeBeforeItsStepShowsLeavesNoViewOfThatStep()
+    {
+        PlayerKit.Launch(GameType.Matching3);
+        PlayerKit.Run("wait 2", "click Button_Play", "wait 4", "click Button_Play", "wait 6", "swipe 5 4 0 -1");
+        string next = PlayerKit.Run("wait 9");
+        Assert.Contains("[Tutorial_L0001_Goal]", next);
+        Assert.DoesNotContain("[Tutorial_L0001_Swap]", next);
+        Assert.DoesNotContain("[Tutorial_", PlayerKit.Run("click Button_Continue", "wait 1"));
+    }
+
+    [Fact]
+    public void ArrowKeysWaitWhileATutorialRuns()
+    {
+        PlayerKit.Launch();
+        PlayerKit.Run("wait 2", "click Button_Play", "wait 4", "click Button_Play", "wait 10");
+        string screen = PlayerKit.Run("key RightArrow", "wait 2", "key LeftArrow", "wait 2");
+        Assert.Contains("[Tutorial_L0001_Pop]", screen);
+        Assert.DoesNotContain("[Tutorial_L0001_Goal]", screen);
+        Assert.True(Game.instance.tutorializer.tutorialActive);
+    }
+
+    [Fact]
+    public void TheSettingsPanelOpensWithOneClickOnTheSecondLevel()
+    {
+        Level1();
+        PlayerKit.Run("click Button_Settings", "click Button_Back", "wait 7", "click Buttons_Levels_Lv1", "wait 1", "click Button_Play", "wait 10",
+            "click Button_Skip", "wait 1", "click Button_Settings");
+        Assert.True(HUD.instance.settingsOpen);
+    }
 }

@@ -167,4 +167,20 @@ public class StoreTests : BoardCase
         Assert.Contains("[Panel_Map_Hud]", back);
         Assert.Contains("[Popup_LevelsComingSoon]", PlayerKit.Run("online", "click Buttons_Levels_Lv31", "wait 1"));
     }
+
+    [Fact]
+    public void APromoCodeTypedInTheSettingsAddsItsGemsOnce()
+    {
+        PlayerKit.Launch();
+        Map(true);
+        int gems = Me.gems;
+        Assert.Contains("gui field: ", PlayerKit.Run("click Button_Settings", "click Button_Promo"));
+        PlayerKit.Run("field NOPE", "gui OK");
+        Assert.Equal(gems, Me.gems);
+        Assert.DoesNotContain("gui field: ", PlayerKit.Run("click Button_Promo", "gui Cancel"));
+        PlayerKit.Run("click Button_Promo", "field welcome", "gui OK");
+        Assert.Equal(gems + 20, Me.gems);
+        Assert.DoesNotContain("gui field: ", PlayerKit.Run("click Button_Promo"));
+        Assert.Equal(gems + 20, Me.gems);
+    }
 }

@@ -18,7 +18,7 @@ namespace UnityEngine
         /// <summary>Where Debug writes (standard output unless set; TextWriter.Null silences it).</summary>
         public static TextWriter Log { get { return log ?? Console.Out; } set { log = value; } }
 
-        /// <summary>Exceptions thrown by scripts during messages and coroutines (logged and
+        /// <summary>Exceptions thrown by scripts in messages, coroutines and input handlers (logged and
         /// swallowed, as in Unity); cleared by Reset.</summary>
         public static readonly List<Exception> Errors = new List<Exception>();
 
@@ -284,7 +284,7 @@ namespace UnityEngine
             catch (TargetInvocationException e) { Report(e.InnerException ?? e); return null; }
         }
 
-        internal static void Report(Exception e)
+        public static void Report(Exception e)
         {
             Errors.Add(e);
             Debug.LogException(e);

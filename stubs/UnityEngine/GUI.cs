@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.GUI, GUILayout, GUIStyle, GUISkin, GUIContent and GUILayoutOption (immediate-mode GUI):
 // nothing is drawn. A Button returns true when the player program has queued a click on its label
-// (GUI.QueueClick), a slider returns a queued value (GUI.QueueSlider) or else the value it was given.
-// Labels and buttons drawn in the current frame are listed in GUI.drawn.
+// (GUI.QueueClick), a slider or text field returns a queued value (GUI.QueueSlider, GUI.QueueText) or
+// else the value it was given. Labels, buttons and fields drawn in the current frame are listed in GUI.drawn.
 using System.Collections.Generic;
 namespace UnityEngine
 {
@@ -31,6 +31,7 @@ namespace UnityEngine
         public delegate void WindowFunction(int id);
         static readonly List<string> clicks = new List<string>();
         static readonly Queue<float> sliders = new Queue<float>();
+        static readonly Queue<string> texts = new Queue<string>();
         static readonly List<string> drawnNow = new List<string>();
         static int drawnFrame = -1;
 
@@ -41,8 +42,10 @@ namespace UnityEngine
         public static void QueueClick(string label) { clicks.Add(label); }
         /// <summary>Stand-in only: the next slider drawn returns this value, once.</summary>
         public static void QueueSlider(float value) { sliders.Enqueue(value); }
-        /// <summary>Stand-in only: drops queued clicks and slider values that no control took.</summary>
-        public static void ClearQueue() { clicks.Clear(); sliders.Clear(); }
+        /// <summary>Stand-in only: the next text field drawn returns this text, once, as typed into it.</summary>
+        public static void QueueText(string text) { texts.Enqueue(text); }
+        /// <summary>Stand-in only: drops queued clicks, slider values and texts that no control took.</summary>
+        public static void ClearQueue() { clicks.Clear(); sliders.Clear(); texts.Clear(); }
         /// <summary>Stand-in only: the labels and buttons drawn in the current frame, in order.</summary>
         public static IList<string> drawn { get { Frame(); return drawnNow.AsReadOnly(); } }
 
@@ -61,6 +64,13 @@ namespace UnityEngine
         public static Rect Window(int id, Rect clientRect, WindowFunction func, string text) { func(id); return clientRect; }
         public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect, bool alwaysShowHorizontal, bool alwaysShowVertical) { return scrollPosition; }
         public static void EndScrollView() { }
+
+        internal static string Field(string text)
+        {
+            if (texts.Count > 0) text = texts.Dequeue();
+            Draw("field", text);
+            return text;
+        }
     }
 
     public static class GUILayout
@@ -69,5 +79,6 @@ namespace UnityEngine
         public static void EndVertical() { }
         public static void Label(string text, params GUILayoutOption[] options) { GUI.Draw("label", text); }
         public static bool Button(string text, params GUILayoutOption[] options) { return GUI.Clicked(text); }
+        public static string TextField(string text, params GUILayoutOption[] options) { return GUI.Field(text); }
     }
 }
