@@ -8,7 +8,7 @@ using Object = UnityEngine.Object;
 /// Issue 10: the test scenes run when the player opens them, and the level scene's LayoutManager
 /// fits the cameras to the board.
 /// </summary>
-public class DevToolsTests
+public class DevToolsTests : BoardCase
 {
     static Transform[] Named(string name) { return Object.FindObjectsOfType<Transform>().Where(t => t.name == name).ToArray(); }
 
