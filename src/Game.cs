@@ -101,7 +101,7 @@ public class Game : MonoBehaviour
         if (rotateControl == null) rotateControl = FindObjectOfType<BoardRotateControl>();
         rotateControl.onRotate += OnRotate;
         reshuffler = FindObjectOfType<Reshuffler>();
-        if (control == null) control = FindObjectOfType<BoardControl>();
+        control = FindObjectOfType<BoardControl>();
         control.onCommand += OnCommand;
         // The keyboard has no tutorial approval, as the touch controls ask: it waits while a tutorial runs.
         FindObjectOfType<KeyboardControl>().onCommand += command => { if (!tutorializer.tutorialActive) OnCommand(command); };

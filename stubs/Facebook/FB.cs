@@ -102,7 +102,7 @@ namespace Facebook.Unity
             if (File.Exists(SessionFile)) File.Delete(SessionFile);
         }
 
-        /// <summary>Answers Graph paths from the local file: me, &lt;id&gt;, me/friends, me/apprequests,
+        /// <summary>Answers Graph paths from the local file: me, me/friends, me/apprequests,
         /// DELETE &lt;request id&gt;; the "fields" argument picks a user's fields.</summary>
         public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null)
         {

@@ -171,13 +171,12 @@ namespace Facebook.Unity
                 path = path.Substring(0, mark);
             }
             List<string> seg = path.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries).ToList();
-            if (seg.Count > 0 && seg[0].Length > 1 && seg[0][0] == 'v' && char.IsDigit(seg[0][1])) seg.RemoveAt(0);
             if (seg.Count == 0 || seg.Count > 2) return LocalResult.Fail("(#2500) Unknown path: " + query, 2500);
             string id = seg[0] == "me" ? me : seg[0];
             string edge = seg.Count > 1 ? seg[1] : null;
 
             Dictionary<string, object> store = JsonFile.Load(FB.StorePath);
-            Dictionary<string, object> users = Section(store, "users"), requests = Section(store, "requests");
+            Dictionary<string, object> requests = Section(store, "requests");
             Dictionary<string, object> self = User(store, me);
             List<string> friends = Friends(self);
 
@@ -190,20 +189,19 @@ namespace Facebook.Unity
                 JsonFile.Save(FB.StorePath, store);
                 return LocalResult.Success(new Dictionary<string, object> { { "success", true } });
             }
-            Dictionary<string, object> user = id == me || friends.Contains(id) ? User(store, id) : null;
-            if (user == null) return LocalResult.Fail("(#803) Some of the aliases you requested do not exist: " + id, 803);
+            if (id != me || self == null) return LocalResult.Fail("(#803) Some of the aliases you requested do not exist: " + id, 803);
 
             switch (edge)
             {
                 case null:
-                    if (method == HttpMethod.GET) return LocalResult.Success(View(user, args));
+                    if (method == HttpMethod.GET) return LocalResult.Success(View(self, args));
                     break;
                 case "friends":
-                    if (method == HttpMethod.GET && id == me)
+                    if (method == HttpMethod.GET)
                         return Data(friends.Select(f => User(store, f)).Where(f => f != null).Select(f => (object)View(f, args)));
                     break;
                 case "apprequests":
-                    if (method == HttpMethod.GET && id == me)
+                    if (method == HttpMethod.GET)
                         return Data(requests.Values.OfType<Dictionary<string, object>>()
                             .Where(r => ((Dictionary<string, object>)r["to"])["id"].ToString() == me)
                             .OrderByDescending(r => r["created_time"].ToString()).Cast<object>());
