@@ -79,17 +79,17 @@ public class BoardActionAnyMatches : IBoardAction
 					continue;
 				}
 				
-				// Special pieces first look for a mix with each of their four neighbours. A
-				// continue inside these cases goes to the next cell of the y loop. One blocked
-				// neighbour therefore skips the remaining directions and every three-in-a-row
-				// pattern for this cell.
+				// Special pieces first look for a mix with each of their four neighbours. Each
+				// direction is a do-while(false), so a continue inside it leaves that direction
+				// only: a blocked neighbour skips its own mix, not the other directions or the
+				// three-in-a-row patterns of this cell.
 				switch(cell.blockType)
 				{
                     case BlockType.HorizontalStriped:
                     case BlockType.VerticalStriped:
                     case BlockType.Bomb:
                     case BlockType.SuperCandy:
-                        if (x > 0)
+                        if (x > 0) do
                         {
                             if (state.IsMasked(x - 1, y))
                             {
@@ -128,9 +128,9 @@ public class BoardActionAnyMatches : IBoardAction
                             {
                                 options.Add(new Option(state.CellIndex(x, y, z), state.CellIndex(x - 1, y, z), Option.Direction.Left, Option.MatchType.Mix, 2, BlockType.Candy, cell.color, other.color));
                             }
-                        }
+                        } while (false);
 
-                        if (x < state.width - 1)
+                        if (x < state.width - 1) do
                         {
                             if (state.IsMasked(x + 1, y))
                             {
@@ -168,9 +168,9 @@ public class BoardActionAnyMatches : IBoardAction
                             {
                                 options.Add(new Option(state.CellIndex(x, y, z), state.CellIndex(x + 1, y, z), Option.Direction.Right, Option.MatchType.Mix, 2, BlockType.Candy, cell.color, other.color));
                             }
-                        }
+                        } while (false);
 
-                        if (y > 0)
+                        if (y > 0) do
                         {
                             if (state.IsMasked(x, y - 1))
                             {
@@ -208,9 +208,9 @@ public class BoardActionAnyMatches : IBoardAction
                             {
                                 options.Add(new Option(state.CellIndex(x, y, z), state.CellIndex(x, y - 1, z), Option.Direction.Down, Option.MatchType.Mix, 2, BlockType.Candy, cell.color, other.color));
                             }
-                        }
+                        } while (false);
 
-                        if (y < state.height - 1)
+                        if (y < state.height - 1) do
                         {
                             if (state.IsMasked(x, y + 1))
                             {
@@ -248,7 +248,7 @@ public class BoardActionAnyMatches : IBoardAction
                             {
                                 options.Add(new Option(state.CellIndex(x, y, z), state.CellIndex(x, y + 1, z), Option.Direction.Up, Option.MatchType.Mix, 2, BlockType.Candy, cell.color, other.color));
                             }
-                        }
+                        } while (false);
 
                        break;
 				}

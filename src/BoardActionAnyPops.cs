@@ -66,11 +66,11 @@ public class BoardActionAnyPops : IBoardAction
                     case BlockType.Bomb:
                     case BlockType.SuperCandy:
                         options.Add(new Option(state.CellIndex(x, y, z), state.CellIndex(x, y, z), Option.Direction.Idle, Option.MatchType.Pop, 1, BlockType.Empty, center.color, center.color));
-                        if (x > 0) {
+                        if (x > 0) do {
                             if (state.IsMasked(x - 1, y)) {
-                                // These continues leave the switch and skip the rest of this cell,
-                                // including the other directions and its group; a blocked left
-                                // neighbour hides the right, down and up mixes and the group pop.
+                                // Each direction is a do-while(false): these continues leave
+                                // that direction only, so a blocked neighbour hides its own mix,
+                                // not the other directions or the group pop.
                                 continue;
                             }
                             if (state.IsEmpty(x - 1, y, z)) {
@@ -93,9 +93,9 @@ public class BoardActionAnyPops : IBoardAction
                             if (center.CanMix(left)) {
                                 options.Add(new Option(state.CellIndex(x, y, z), state.CellIndex(x - 1, y, z), Option.Direction.Left, Option.MatchType.Mix, 2, BlockType.Empty, center.color, left.color));
                             }
-                        }
+                        } while (false);
 
-                        if (x < state.width - 1) {
+                        if (x < state.width - 1) do {
                             if (state.IsMasked(x + 1, y)) {
                                 continue;
                             }
@@ -119,9 +119,9 @@ public class BoardActionAnyPops : IBoardAction
                             if (center.CanMix(right)) {
                                 options.Add(new Option(state.CellIndex(x, y, z), state.CellIndex(x + 1, y, z), Option.Direction.Right, Option.MatchType.Mix, 2, BlockType.Empty, center.color, right.color));
                             }
-                        }
+                        } while (false);
 
-                        if (y > 0) {
+                        if (y > 0) do {
                             if (state.IsMasked(x, y - 1)) {
                                 continue;
                             }
@@ -145,9 +145,9 @@ public class BoardActionAnyPops : IBoardAction
                             if (center.CanMix(down)) {
                                 options.Add(new Option(state.CellIndex(x, y, z), state.CellIndex(x, y - 1, z), Option.Direction.Down, Option.MatchType.Mix, 2, BlockType.Empty, center.color, down.color));
                             }
-                        }
+                        } while (false);
 
-                        if (y < state.height - 1) {
+                        if (y < state.height - 1) do {
                             if (state.IsMasked(x, y + 1)) {
                                 continue;
                             }
@@ -171,7 +171,7 @@ public class BoardActionAnyPops : IBoardAction
                             if (center.CanMix(up)) {
                                 options.Add(new Option(state.CellIndex(x, y, z), state.CellIndex(x, y + 1, z), Option.Direction.Up, Option.MatchType.Mix, 2, BlockType.Empty, center.color, up.color));
                             }
-                        }
+                        } while (false);
 
                         break;
                 }

@@ -497,17 +497,16 @@ public class BoardActionDrop : IBoardAction
 				}
 				break;
 			}
-			// Whatever the inner switch chose, the piece leaves this step with no action and a
-			// short delay.
-			cell.action = CellActionType.None;
+			// The piece keeps the action the inner switch chose and leaves this step with a short
+			// delay.
 			cell.actionDelay = 0.01f;
 			this.state.SetCell(x, y, z, cell);
 			this.moved = true;
-			if (cell.blockType == BlockType.Cage)
+			if (cell3.blockType == BlockType.Cage)
 			{
 				this.state.PlaySound(SoundEvent.CageBreak, 1f, 0f);
 			}
-			else if (cell.blockType == BlockType.Ice)
+			else if (cell3.blockType == BlockType.Ice)
 			{
 				this.state.PlaySound(SoundEvent.IceBreak, 1f, 0f);
 			}

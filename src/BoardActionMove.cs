@@ -55,9 +55,8 @@ public class BoardActionMove : IBoardAction {
 
 						if ( state.visual ) {
 							cell.visualData.goalPosition = new Vector3( x + 1, y, z );
-							// Rightward moves snap the visual position straight to the goal, while
-							// other directions set speed and stopTime and animate instead.
-							cell.visualData.currentPosition = cell.visualData.goalPosition;
+							cell.visualData.speed = INIT_MOVE_SPEED;
+							cell.visualData.stopTime = 0;
 						}
 
 						state.SetCell( x + 1, y, z, cell );

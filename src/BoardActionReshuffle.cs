@@ -51,11 +51,12 @@ public class BoardActionReshuffle : IBoardAction {
 					if ( cell.IsMatchable() && !cell.IsSpecial() ) {
 						cellsUpdated++;
 						// Pieces are paired in reverse order; the middle piece of an odd count
-						// would pair with itself, so it is moved to the next index.
+						// would pair with itself, so it is moved to the next index (a lone piece
+						// stays paired with itself).
 						int index = command.switches.Length - cellsUpdated;
 						
 						if ( index == cellsUpdated - 1 ) {
-							index++;
+							index = ( index + 1 ) % command.switches.Length;
 						}
 						
 						Vector3 p1 = cell.visualData.goalPosition;
@@ -97,7 +98,7 @@ public class BoardActionReshuffle : IBoardAction {
 						int index = command.switches.Length - cellsUpdated;
 						
 						if ( index == cellsUpdated - 1 ) {
-							index++;
+							index = ( index + 1 ) % command.switches.Length;
 						}
 						
 						Vector3 p1 = state.IndexToPosition( command.switches[index] ).v3;

@@ -50,7 +50,13 @@ public class BoardActionSwitch : IBoardAction
 		{
 			return false;
 		}
-		if (state.visual)
+		// An empty first cell has no visual; the other piece just snaps to the first index's
+		// position.
+		if (state.visual && cell.visualData == null)
+		{
+			cell2.visualData.currentPosition = (cell2.visualData.goalPosition = state.IndexToPosition(command.cellIndex).v3);
+		}
+		else if (state.visual)
 		{
 			Vector3 goalPosition = cell.visualData.goalPosition;
 			// A missing visual on the other cell means it is empty; the moving cell just snaps to

@@ -1,3 +1,4 @@
+using UnityEngine;
 using Xunit;
 
 /// <summary>Rules the board's jobs rest on, each of which was broken in the first commit.</summary>
@@ -59,5 +60,58 @@ public class BoardFaultTests : BoardCase
         Board b = Kit.Board(Kit.Level(5, 20, "12121", "21212", "00000"), GameType.DinnerPop);
         Assert.True(b.Execute(BoardCommandFactory.GetInstance().CreatePop(Kit.Index(b, 2, 0))));
         Assert.Equal(BlockType.VerticalStriped, b.state.GetCell(2, 0, (int)GridLayers.Cages).blockType);
+    }
+
+    [Fact]
+    public void SpecialBesideAMaskedCellStillFindsItsOtherMoves()
+    {
+        foreach (GameType type in new[] { GameType.Matching3, GameType.DinnerPop })
+        {
+            Board b = Kit.Board(Kit.Level(5, 20, "#v1", "#b2", "#21"), type);
+            Assert.Contains(Kit.Moves(b), o => o.matchType == Option.MatchType.Mix);
+        }
+        Board m = Kit.Board(Kit.Level(5, 20, "#134", "#h11", "#342"));
+        Assert.Contains(Kit.Moves(m), o => o.index == Kit.Index(m, 1, 1) && o.otherIndex == Kit.Index(m, 1, 2));
+    }
+
+    [Fact]
+    public void CagedPieceMadeStripedBySuperCandyExplodesWhenFreed()
+    {
+        BoardState s = Kit.Level(5, 20, "12121", "21212", "Sh343");
+        Kit.Put(ref s, 4, 1, GridLayers.Cages, BlockType.Cage, Colors.Cage);
+        Kit.Put(ref s, 4, 1, GridLayers.Normal, BlockType.Normal, Colors.Blue);
+        Board b = Kit.Board(s);
+        Assert.True(b.Execute(BoardCommandFactory.GetInstance().CreateMix(Kit.Index(b, 0, 0), Kit.Index(b, 1, 0))));
+        Kit.Settle(b);
+        Assert.Equal(0, Kit.Count(b, c => c.IsSpecial()));
+    }
+
+    [Fact]
+    public void ReshuffleOfALonePieceRuns()
+    {
+        Board b = Kit.Board(Kit.Level(5, 20, "1.", ".."));
+        Assert.True(b.IterateReshuffle(BoardCommandFactory.GetInstance().CreateRandomize(1)));
+    }
+
+    [Fact]
+    public void SwapFromAnEmptyCellOnAShownBoardMovesThePiece()
+    {
+        Board b = Kit.Board(Kit.Level(5, 20, ".1", "21"));
+        b.state.visual = true;
+        Assert.True(Kit.Swap(b, 0, 1, 1, 1));
+        Assert.Equal(new Vector3(0, 1, 1), Kit.Piece(b, 0, 1).visualData.goalPosition);
+    }
+
+    [Fact]
+    public void WrappedRunOfFourPutsBothPiecesAboveTheRun()
+    {
+        BoardState s = Kit.Level(5, 20, "1212", "2121", "1121");
+        foreach (int x in new[] { 0, 1, 3 }) Kit.Put(ref s, x, 0, GridLayers.Normal, BlockType.Wrapped, (Colors)51);
+        Kit.Put(ref s, 2, 1, GridLayers.Normal, BlockType.Wrapped, (Colors)51);
+        Board b = Kit.Board(s);
+        Assert.True(Kit.Swap(b, 2, 1, 2, 0));
+        Assert.True(b.Execute(BoardCommandFactory.GetInstance().CreateMatch()));
+        Assert.Equal(4, Kit.Count(b, c => c.action == CellActionType.ExplodeMatchBonusWrapped));
+        Assert.Equal(BlockType.Normal, b.state.GetCell(1, 0, (int)GridLayers.Cages).blockType);
     }
 }
