@@ -218,10 +218,11 @@ public struct BoardState{
 
 	/// <summary>
 	/// The map can point at an index whose cell has since been overwritten, because SetCell never
-	/// removes old entries. Returns -1 when the id is found nowhere.
+	/// removes old entries, so its index is taken only while the cell there still has the id.
+	/// Returns -1 when the id is found nowhere.
 	/// </summary>
 	public int GetCellIndexById(int cellId) {
-		if (this.cellIndexes != null && this.cellIndexes.ContainsKey(cellId)) {
+		if (this.cellIndexes != null && this.cellIndexes.ContainsKey(cellId) && GetCell(this.cellIndexes[cellId]).id == cellId) {
 			return this.cellIndexes[cellId];
 		}
 		for (int i = 0; i < size; i++) {
@@ -235,7 +236,8 @@ public struct BoardState{
 	// Instance Methods
 	public BoardState Clone() {
 		// Struct copy: scalar fields are copied, but references such as cellIndexes and pathMap
-		// stay shared with the source.
+		// stay shared with the source; a visual clone gets its own cellIndexes, as its SetCell
+		// writes them.
 		var clone = this;
 		if (this.cells != null) {
 			if (!clone.visual) {
@@ -246,6 +248,8 @@ public struct BoardState{
 				clone.cells = new Cell[this.cells.Length];
 				for (int i = 0; i < this.cells.Length; i++)
 					clone.cells[i] = this.cells[i].Clone();
+				if (this.cellIndexes != null)
+					clone.cellIndexes = new Dictionary<int, int>(this.cellIndexes);
 			}
 		}
 		// Throws if feedElements is null, even when cells is null.
@@ -341,18 +345,18 @@ public struct BoardState{
 
     public List<int> GetRing(int sourceIndex, int n) {
         var sourcePos = IndexToPosition(sourceIndex);
-        // The range is half-open: with n=1 the loops cover x-1..x and y-1..y, a 2x2 block, not a
-        // ring of radius 1.
+        // The range is closed: with n=1 the loops cover x-1..x+1 and y-1..y+1, the 3x3 block
+        // around the cell.
         var from = sourcePos + (Int3.left + Int3.down) * n;
         var to = sourcePos + (Int3.right + Int3.up) * n;
         var ring = new List<int>();
-        for (int x = from.x; x < to.x; x++)
-            for (int y = from.y; y < to.y; y++)
+        for (int x = from.x; x <= to.x; x++)
+            for (int y = from.y; y <= to.y; y++)
             {
                 var i = CellIndex(new Int3(x, y, from.z));
-                // Out-of-range coordinates are turned into a flat index before the check, so an x
-                // outside the row can wrap into a neighbouring row and still pass.
-                if (InBounds(i))
+                // Coordinates are checked before the flat index is used, so an x outside the row
+                // cannot wrap into a neighbouring row.
+                if (InBounds(x, y, from.z))
                     ring.Add(i);
             }
         return ring;
@@ -1135,8 +1139,9 @@ public struct BoardState{
 				var p = IndexToPosition(group[i]);
 				int up = CellIndex(p+Int3.up);
 				int down = CellIndex(p+Int3.down);
-				int left = CellIndex(p+Int3.left);
-				int right = CellIndex(p+Int3.right);
+				// Off the row's ends there is no neighbour: the flat index would wrap into the next row.
+				int left = p.x > 0 ? CellIndex(p+Int3.left) : -1;
+				int right = p.x < width - 1 ? CellIndex(p+Int3.right) : -1;
 				if(group.Contains(up) && group.Contains(down)){
 					if(!result.Contains(group[i])){
 							result.Add(group[i]);
@@ -1226,7 +1231,7 @@ public struct BoardState{
             usedNodes = new List<int>();
         }
 
-        if (usedNodes.Contains(index))
+        if (usedNodes.Contains(index) || group.Contains(index))
             return;
         if (IsMasked(index))
         {
@@ -1270,8 +1275,8 @@ public struct BoardState{
 		if (originColor == origin.color || originColor == Colors.Joker) {
 			group.Add (index);
 			
-			// Jokers are not added to the visited set, so one joker can be counted by several
-			// branches and appear more than once in the group.
+			// Jokers are not added to the visited set, so one joker can join the groups of several
+			// colours; within one group it is found once, as the group is checked above.
 			if (originColor != Colors.Joker) {
 				usedNodes.Add (index);
 			}

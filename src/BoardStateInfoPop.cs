@@ -32,6 +32,7 @@ public class BoardStateInfoPop : BoardStateInfo {
 				Add (BoardFeature.ReadyForMatch, options [i].resultMatchCount);
 			}
 
+			QQQ.Clear ();
 			List<int> readyForBreakingCage = options [i].cellGroup;
 			if (readyForBreakingCage == null) {
 				// Without a cell group, the cells are rebuilt from the straight start-to-end line
@@ -75,8 +76,7 @@ public class BoardStateInfoPop : BoardStateInfo {
 				}
 			}
 
-			// QQQ is never cleared, so neighbours from earlier options are counted again for each
-			// later option and the totals grow with the option count.
+			// QQQ holds this option's neighbours only; it is cleared for each option.
 			foreach (int index in QQQ) {
 				Cell cell = state.GetCell (index);
 				if (cell.blockType == BlockType.Waffle)

@@ -3,8 +3,8 @@ using System;
 
 /// <summary>
 /// Simulates the board off-screen to choose feed seeds and hints; results are published through
-/// ready, which is false while a pass runs and true once randoms, bestOption or bestProgress are
-/// set.
+/// ready, which is false while a pass runs and true once the pass has set randoms, bestOption or
+/// bestProgress.
 /// </summary>
 public class Evaluate {
 	public BoardState originalState;
@@ -90,9 +90,9 @@ public class Evaluate {
 			newBoard.state.stopFeed = false;
 
 			seeds[i] = UVUtil.RandomRange(0,10000);
-			// Each trial rebuilds the per-column generators, so every trial board is fed from the
+			// Each trial rebuilds the per-lane generators, so every trial board is fed from the
 			// same seed-derived streams the real board would get.
-			CreateRandoms(seeds[i],originalState.width);
+			CreateRandoms(seeds[i],UnityEngine.Mathf.Max(originalState.width,originalState.height));
 			sanity=0;
 			while(newBoard.Iterate(ser+10) && sanity < 200) {
 				sanity++;
@@ -161,25 +161,24 @@ public class Evaluate {
 				break;
 		}
 		
-		CreateRandoms(seed,originalState.width);
+		CreateRandoms(seed,UnityEngine.Mathf.Max(originalState.width,originalState.height));
 		ready = true;
 	}
 
 	/// <summary>
-	/// The array is sized once from the first count; a later, larger count would index past it. One
-	/// generator per lane, each seeded from one master generator, so the same seed always yields
-	/// the same feed.
+	/// The array is made again when a larger count comes. One generator per lane (a column, or a
+	/// row under sideways gravity), each seeded from one master generator, so the same seed always
+	/// yields the same feed. It leaves ready alone: a seed pass calls it for every trial.
 	/// </summary>
 	public void CreateRandoms(int seed,int count) {
 		currentSeed = seed;
-		if( randoms == null ) {
+		if( randoms == null || randoms.Length < count ) {
 			randoms = new System.Random[count];
 		}
 		var r = new System.Random(seed);
 		for( int i=0;i<count;i++ ) {
 			randoms[i] = new System.Random(r.Next());
 		}
-		ready = true;
 	}
 
 	public bool FeedCell(ref BoardState state,int x, int y) {

@@ -165,7 +165,7 @@ public class PathMapper
             if (map[GetIndex(neighbor.x, neighbor.y)] > value)
                 foundNextNeighbors = true;
             // if we haven't mapped this tile, map it!
-            if (map[GetIndex(neighbor.x, neighbor.y)] == -1 || map[GetIndex(neighbor.x, neighbor.y)] > value + 1)
+            if (map[GetIndex(neighbor.x, neighbor.y)] == -1 || map[GetIndex(neighbor.x, neighbor.y)] > value + 1 + cost)
             {
                 map[GetIndex(neighbor.x, neighbor.y)] = value + 1 + cost;
                 foundNextNeighbors = true;

@@ -60,4 +60,52 @@ public class BoardFaultTests : BoardCase
         Assert.True(b.Execute(BoardCommandFactory.GetInstance().CreatePop(Kit.Index(b, 2, 0))));
         Assert.Equal(BlockType.VerticalStriped, b.state.GetCell(2, 0, (int)GridLayers.Cages).blockType);
     }
+
+    [Fact]
+    public void TwoJokersSideBySideJoinAMatchOnce()
+    {
+        BoardState s = Kit.Level(5, 20, "12121", "21212", "3..43");
+        Kit.Put(ref s, 1, 0, GridLayers.Normal, BlockType.Joker, Colors.Joker);
+        Kit.Put(ref s, 2, 0, GridLayers.Normal, BlockType.Joker, Colors.Joker);
+        Board b = Kit.Board(s);
+        Assert.Equal(3, b.state.GetMatch(Kit.Index(b, 0, 0)).Count);
+    }
+
+    [Fact]
+    public void WaffleBesideOnePopGroupCountsOnce()
+    {
+        BoardState s = Kit.Level(5, 20, "12123", "21213", "00.21");
+        Kit.Put(ref s, 2, 0, GridLayers.Normal, BlockType.Waffle, Colors.Waffle);
+        Board b = Kit.Board(s, GameType.DinnerPop);
+        BoardStateInfo info = BoardStateInfoFactory.Make(b.state, Kit.Moves(b));
+        Assert.Equal(1, info.info[(int)BoardFeature.ReadyToTakeDownWaffles]);
+    }
+
+    [Fact]
+    public void CostlyStepDoesNotLengthenAShorterPath()
+    {
+        BoardState s = Kit.Level(5, 20, "1.2.");
+        Kit.Put(ref s, 1, 0, GridLayers.Normal, BlockType.Waffle, Colors.Waffle, 4);
+        Kit.Put(ref s, 3, 0, GridLayers.Normal, BlockType.Waffle, Colors.Waffle, 2);
+        Kit.Put(ref s, 0, 0, GridLayers.Masked, BlockType.DuckExit, Colors.DuckExit);
+        Kit.Put(ref s, 3, 0, GridLayers.Masked, BlockType.DuckExit, Colors.DuckExit);
+        PathMapper mapper = new PathMapper();
+        mapper.MapBoard(Kit.Reload(s));
+        Assert.Equal(4, mapper.map[mapper.GetIndex(2, 0)]);
+    }
+
+    [Fact]
+    public void SidewaysFeedOnATallBoardHasAGeneratorForEveryRow()
+    {
+        BoardState s = Kit.Level(5, 20, "12", "21", "12", "21", "12");
+        Kit.Board(s);
+        Evaluate evaluate = new Evaluate();
+        evaluate.originalState = Kit.Reload(s);
+        evaluate.originalState.SetGravity(Int3.left);
+        evaluate.feederSettings = s.goal.feederSettings;
+        evaluate.mode = FeedMode.Random;
+        evaluate.randoms = new System.Random[s.width]; // as BoardFeeder.EvaluateSeeds hands it over
+        evaluate.EvaluateSeedsAction();
+        Assert.True(evaluate.FeedCell(ref evaluate.originalState, 1, 4));
+    }
 }
