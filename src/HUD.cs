@@ -262,7 +262,9 @@ public class HUD : MonoBehaviour
 		OnStep(0);
 		OnScore();
 
+		tutorializer.onTutorialStart -= OnTutorialStart;
 		tutorializer.onTutorialStart += OnTutorialStart;
+		Game.instance.onWin -= OnWin;
 		Game.instance.onWin += OnWin;
 
 		// If a tutorial is already running, its start event was missed, so the bottom bar is
@@ -440,6 +442,7 @@ public class HUD : MonoBehaviour
 
 		mapper.animators["Swipe"].SetTrigger(fadeSwipe);
 		yield return new WaitForSeconds(2f);
+		if (ser != swipeSerial) { yield break; }
 		
 		HideSwipeHint();
 		// The serial is read after HideSwipeHint because that call raises it.

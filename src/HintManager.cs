@@ -297,7 +297,7 @@ public class HintManager : MonoBehaviour
                 evaluate.ser = ser + i;
                 var solverThread = new Thread(evaluate.EvaluateHintsAction);
                 solverThread.Start();
-                while (!solverThread.IsAlive)
+                while (!solverThread.IsAlive && !evaluate.ready)
                 {
                     yield return true;
                 }
@@ -644,9 +644,8 @@ public class HintManager : MonoBehaviour
         }
         else
         {
-            // Pop options are also executed here as a switch of index and otherIndex.
             command = BoardCommandFactory.GetInstance()
-                .CreateSwitch(option.index, option.otherIndex, 0);
+                .CreatePop(option.index);
         }
 
         var success = room.Execute(command);

@@ -86,7 +86,7 @@ public class HintManagerPop : HintManager {
 				evalThread.ser = ser + i;
 				Thread solverThread = new Thread (evalThread.EvaluateHintsAction);
 				solverThread.Start ();
-				while (!solverThread.IsAlive) {
+				while (!solverThread.IsAlive && !evalThread.ready) {
 					yield return true;
 				}
 				while (!evalThread.ready) {

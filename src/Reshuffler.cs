@@ -109,6 +109,9 @@ public class Reshuffler : MonoBehaviour {
                     // Yields every third iteration to spread the simulation across frames.
                     if (iterationCount % iterationsPerFrame == 0) {
                         yield return wait;
+                        if (ser != serial) {
+                            yield break;
+                        }
                     }
 
                     // A change in moved steps means a cascade matched, so a move exists.

@@ -65,6 +65,9 @@ public class ReshufflerPop : Reshuffler {
 					iterationCount++;
 					if (iterationCount % iterationsPerFrame == 0) {
 						yield return wait;
+						if (ser != serial) {
+							yield break;
+						}
 					}
 				
 

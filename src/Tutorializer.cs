@@ -18,8 +18,8 @@ public class Tutorializer : MonoBehaviour {
 	public TutorialStep tStep;
 
 	/// <summary>
-	/// Game events are subscribed only on the first successful load; later calls just reset the
-	/// step counter, so repeated loads do not stack handlers.
+	/// Game events are subscribed only on the first successful load (again after UnloadLevel);
+	/// later calls just reset the step counter, so repeated loads do not stack handlers.
 	/// </summary>
 	public void Load(string folder, int level){
 		if(!ready){
@@ -93,10 +93,13 @@ public class Tutorializer : MonoBehaviour {
 			return false;
 		}
 		tStep = tutorialSetup.steps[step - tutorialSetup.initialStep];
-		// Handlers are added each time a step becomes current, so a step object reached twice
-		// receives duplicate subscriptions.
+		// Handlers are added each time a step becomes current; a step object reached again (the
+		// level played again) drops its earlier ones first.
+		tStep.onBadStep -= OnBadStep;
 		tStep.onBadStep += OnBadStep;
+		tStep.onSkip -= OnSkip;
 		tStep.onSkip += OnSkip;
+		tStep.onContinue -= OnContinue;
 		tStep.onContinue += OnContinue;
 		tutorialActive = true;
 		return true;
@@ -180,6 +183,7 @@ public class Tutorializer : MonoBehaviour {
 			Game.instance.readyForNextMove -= OnNextMove;
 			tutorialSetup.UnloadLevel();
 			Destroy(tutorialSetup.gameObject);
+			ready = false;
 		}
 		tutorialActive = false;
 	}
@@ -324,6 +328,10 @@ public class Tutorializer : MonoBehaviour {
 				break;
 		}
 		GameObject o  = Resources.Load<GameObject>(resourcePath);
+		if(tutorialSetup != null){
+			tutorialSetup.UnloadLevel();
+			Destroy(tutorialSetup.gameObject);
+		}
 		GameObject g = Instantiate(o) as GameObject;
 		g.transform.localPosition = Vector3.zero;
 		tutorialSetup= g.GetComponent<TutorialSetup>();
@@ -331,6 +339,7 @@ public class Tutorializer : MonoBehaviour {
 		// One less than stepsMoved because UpdateStep increments before indexing, making the first
 		// shown step index 0.
 		step=Game.instance.board.state.goal.stepsMoved-1;
+		Game.instance.readyForNextMove -= OnNextMove;
 		Game.instance.readyForNextMove += OnNextMove;
 		ready = true;
 		tutorialActive = true;

@@ -1,3 +1,4 @@
+using UnityEngine;
 using Xunit;
 
 /// <summary>Rules the board's jobs rest on, each of which was broken in the first commit.</summary>
@@ -59,5 +60,24 @@ public class BoardFaultTests : BoardCase
         Board b = Kit.Board(Kit.Level(5, 20, "12121", "21212", "00000"), GameType.DinnerPop);
         Assert.True(b.Execute(BoardCommandFactory.GetInstance().CreatePop(Kit.Index(b, 2, 0))));
         Assert.Equal(BlockType.VerticalStriped, b.state.GetCell(2, 0, (int)GridLayers.Cages).blockType);
+    }
+
+    [Fact]
+    public void ANewerBoardCheckStopsTheOlderOneAmidItsRotations()
+    {
+        foreach (GameType type in new[] { GameType.Matching3, GameType.DinnerPop })
+        {
+            Board b = Kit.Board(Kit.Level(4, 20, "0123", "2301", "0123", "2301"), type);
+            GameObject go = new GameObject("Reshuffler");
+            Reshuffler reshuffler = type == GameType.Matching3 ? go.AddComponent<Reshuffler>() : go.AddComponent<ReshufflerPop>();
+            int checks = 0;
+            reshuffler.SetResponse((alive, command) => checks++);
+            reshuffler.CheckBoard(b);
+            Engine.Step(1f / 60);
+            Engine.Step(1f / 60);
+            reshuffler.CheckBoard(b);
+            for (int i = 0; i < 100; i++) Engine.Step(1f / 60);
+            Assert.Equal(1, checks);
+        }
     }
 }

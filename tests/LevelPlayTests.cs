@@ -317,4 +317,60 @@ public class LevelPlayTests : BoardCase
             "click Button_Skip", "wait 1", "click Button_Settings");
         Assert.True(HUD.instance.settingsOpen);
     }
+
+    [Fact]
+    public void ATutorialSwipeHintShownWhileAnEarlierHintFadesOutStays()
+    {
+        Level1();
+        PlayerKit.Run("wait 3");
+        HintManager.instance.ShowSwipe(RotationType.Clockwise);
+        PlayerKit.Run("wait 2");
+        HintManager.instance.ShowSwipe(RotationType.Clockwise, true);
+        PlayerKit.Run("wait 3");
+        Assert.True(HUD.instance.swipeHintActive);
+    }
+
+    [Fact]
+    public void ATutorialLoadedAfterUnloadLevelIsANewSetupWithTheGameEvents()
+    {
+        Level1();
+        Tutorializer tutorializer = Game.instance.tutorializer;
+        tutorializer.UnloadLevel();
+        PlayerKit.Run("wait 0.1");
+        tutorializer.Load(ServerData.gameType.ToString(), 2);
+        Assert.True(tutorializer.tutorialSetup != null);
+        Assert.Contains(Game.instance.readyForNextMove.GetInvocationList(), d => d.Target == tutorializer);
+    }
+
+    [Fact]
+    public void TheBestMatchHintScoresAPopOptionAsAPop()
+    {
+        Level1();
+        // No two like pieces side by side but a row of four green pizzas, which can't be swapped.
+        for (int x = 0; x < State.width; x++)
+            for (int y = 0; y < State.height; y++)
+            {
+                Cell cell = State.GetCell(x, y, 1);
+                cell.color = y == 0 && x < 4 ? Colors.Green : (Colors)((x + 2 * y) % 4);
+                if (y == 0 && x < 4) cell.blockType = BlockType.Pizza;
+                State.SetCell(x, y, 1, cell);
+            }
+        PlayerKit.Run("click Button_Rotate_CW", "wait 4");
+        MatchHint hint = Object.FindObjectOfType<MatchHint>();
+        Assert.NotNull(hint);
+        Assert.Equal(4, hint.positions.Length);
+    }
+
+    [Fact]
+    public void ARetriedLevelsTutorialIsSkippedWithoutAnError()
+    {
+        Level1();
+        LastMove();
+        PlayerKit.Run("click Button_X", "wait 2");
+        var log = new System.IO.StringWriter();
+        Engine.Log = log;
+        PlayerKit.Run("click Button_Retry", "wait 10", "click Button_Skip", "wait 1");
+        Assert.DoesNotContain("Exception", log.ToString());
+        Assert.False(Game.instance.tutorializer.tutorialActive);
+    }
 }
