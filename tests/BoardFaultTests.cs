@@ -162,4 +162,23 @@ public class BoardFaultTests : BoardCase
         evaluate.EvaluateSeedsAction();
         Assert.True(evaluate.FeedCell(ref evaluate.originalState, 1, 4));
     }
+
+    [Fact]
+    public void ANewerBoardCheckStopsTheOlderOneAmidItsRotations()
+    {
+        foreach (GameType type in new[] { GameType.Matching3, GameType.DinnerPop })
+        {
+            Board b = Kit.Board(Kit.Level(4, 20, "0123", "2301", "0123", "2301"), type);
+            GameObject go = new GameObject("Reshuffler");
+            Reshuffler reshuffler = type == GameType.Matching3 ? go.AddComponent<Reshuffler>() : go.AddComponent<ReshufflerPop>();
+            int checks = 0;
+            reshuffler.SetResponse((alive, command) => checks++);
+            reshuffler.CheckBoard(b);
+            Engine.Step(1f / 60);
+            Engine.Step(1f / 60);
+            reshuffler.CheckBoard(b);
+            for (int i = 0; i < 100; i++) Engine.Step(1f / 60);
+            Assert.Equal(1, checks);
+        }
+    }
 }
