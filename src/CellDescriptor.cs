@@ -363,7 +363,8 @@ public class CellDescriptor : Poolable {
 
     /// <summary>
     /// Schedules a random idle after 2 to 25 s, then schedules the next one. idleTime above zero
-    /// means an idle is already pending, which keeps one loop per piece.
+    /// means an idle is already pending, which keeps one loop per piece; a loop that ends in the
+    /// pool clears it for the piece's next use.
     /// </summary>
     IEnumerator DoIdle() {
         if (idleTime > 0) {
@@ -372,6 +373,7 @@ public class CellDescriptor : Poolable {
         idleTime = UnityEngine.Random.Range(2f, 25);
         yield return new WaitForSeconds(idleTime);
         if (this.gameObject.layer == 11) {
+            idleTime = -1;
             yield break;
         }
         if (this == null) {
@@ -1982,7 +1984,6 @@ public class CellDescriptor : Poolable {
                 }
                 // Pieces hit by a super candy wait 0.2 s before their burst.
                 yield return new WaitForSeconds(0.2f);
-                parentAnimCount--;
                 break;
         }
 
@@ -2095,6 +2096,7 @@ public class CellDescriptor : Poolable {
         parentDescriptor = null;
         parentAnimCount = 0;
         superActivated = false;
+        expandEffectActivated = false;
         // Waits one frame while the animators are still enabled, so they can consume the reset and
         // init triggers. If they were disabled straight away, the triggers would stay pending and
         // fire when the pooled piece is next shown.

@@ -13,6 +13,11 @@ public class EffectsManager : MonoBehaviour {
 		CellDescriptor.onExplode += OnExplode;
 	}
 
+	void OnDestroy()
+	{
+		CellDescriptor.onExplode -= OnExplode;
+	}
+
 	void Start()
 	{
 		Game.instance.onWin += OnWin;

@@ -52,6 +52,16 @@ public class GirlManager : MonoBehaviour
 		RegisterDelegates();
 	}
 
+	private void OnEnable()
+	{
+		// Start registers on the first enable (anim is found there); a later enable registers
+		// again what OnDisable removed.
+		if (anim != null)
+		{
+			RegisterDelegates();
+		}
+	}
+
 	private void RegisterDelegates()
 	{
 		Game.instance.onGoalsCompleted += new Action(OnGoalsCompleted);
@@ -250,7 +260,7 @@ public class GirlManager : MonoBehaviour
 			yield break;
 		}
 		anim.SetTrigger(this.BORED);
-		while (!anim.GetCurrentAnimatorStateInfo(0).IsName("preBored"))
+		while (currentStep == step && !anim.GetCurrentAnimatorStateInfo(0).IsName("preBored"))
 		{
 			yield return true;
 		}

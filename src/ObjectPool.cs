@@ -75,7 +75,6 @@ public class ObjectPool : MonoBehaviour
 
     public CellDescriptor GetDescriptor()
     {
-        usedCount ++;
         for (int i = 0; i < descriptorsCount; i++)
         {
             if (descriptors[i] == null)
@@ -84,6 +83,7 @@ public class ObjectPool : MonoBehaviour
             if (descriptors[i].gameObject.layer == 11)
             {
                 descriptors[i].gameObject.layer = 0;
+                usedCount ++;
                 return descriptors[i];
             }
         }
@@ -96,11 +96,11 @@ public class ObjectPool : MonoBehaviour
     {
         CellDescriptor descriptor = (CellDescriptor)poolable;
 
-        // Only the component is destroyed. Its slot then compares equal to null and is skipped by
-        // GetDescriptor until Refill replaces it.
+        // The piece is destroyed with its object. Its slot then compares equal to null and is
+        // skipped by GetDescriptor until Refill replaces it.
         if (descriptor.connections != 0)
         {
-            Destroy(descriptor);
+            Destroy(descriptor.gameObject);
         }
         else
         {

@@ -25,8 +25,8 @@ public class ScoreStarsIndicator : MonoBehaviour
 		bar1 = mapper.gameObjects ["Bar_01"].transform;
 		bar2 = mapper.gameObjects ["Bar_02"].transform;
 		// scores is read at indices 1 to 3, so an inspector array needs at least four entries;
-		// index 0 is skipped.
-		if(scores != null){
+		// index 0 is skipped, and a shorter array is left for SetScores.
+		if(scores != null && scores.Length > 3){
 			SetScores(scores[1], scores[2], scores[3]);
 		}
 	}
@@ -132,7 +132,9 @@ public class ScoreStarsIndicator : MonoBehaviour
 		// A little bit more than the 3 star score (because of liquid, bars, bucket) it's to make it easies to fill the bucket
 		maxScore = scores[2] * 1.3f;
 		SetStarValues ();
-		// Clears inLoop so the next SetScore may start a new loop after the reset.
+		// Stops a running loop and clears inLoop so the next SetScore starts one new loop after
+		// the reset.
+		StopAllCoroutines();
 		inLoop = false;
 		targetValue = 0;
 	}

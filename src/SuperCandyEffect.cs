@@ -48,8 +48,8 @@ public class SuperCandyEffect : Poolable
         if (goal != null)
         {
             // The shared static count alternates the bow side between all effects launched in
-            // turn.
-            count++;
+            // turn; each effect keeps the side it was given at launch.
+            int turn = ++count;
             var emission = pSystem.emission;
             emission.enabled = true;
             if (sprite != null)
@@ -74,7 +74,7 @@ public class SuperCandyEffect : Poolable
                 // Reading the goal's position each frame lets the arc follow a goal that moves
                 // during the flight.
                 Vector3 axis = sunset.position.y != sunrisePosition.y ? Vector3.left : Vector3.up;
-                if ( count % 2 == 0 )
+                if ( turn % 2 == 0 )
                 {
                     axis *= -1F;
                 }

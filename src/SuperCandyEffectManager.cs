@@ -14,6 +14,8 @@ public class SuperCandyEffectManager : MonoBehaviour
         source.Flicker();
         for (int i = 0;i<goals.Length;i++)
         {
+            // A cell with no descriptor leaves a null goal: no effect flies there or calls back.
+            if (goals[i] == null) continue;
             count++;
             SuperCandyEffect effect = (SuperCandyEffect)PoolManager.instance.superCandyEffectPool.GetObject();
             // Every callback lowers the same local counter, so the wait below ends when all goals

@@ -179,12 +179,12 @@ public class TouchMatchSwipeControls: BoardControl {
                         cellIndex = Game.instance.board.state.CellIndex(new Int3(descriptor.goalPosition));
 
                         var currentCell = Game.instance.board.state.GetCell(cellIndex);
-						// A piece still moving or with a pending action is sent to AfterStep, but
-						// the descriptor check below still overwrites the phase, so it is picked
-						// up anyway.
-						if (currentCell.visualData.speed > 0 || currentCell.action != CellActionType.None)
+						// A piece still moving, with a pending action or with no visual data is
+						// sent to AfterStep, which waits for release.
+						if (currentCell.visualData == null || currentCell.visualData.speed > 0 || currentCell.action != CellActionType.None)
 						{
                             phase = Phase.AfterStep;
+                            break;
                         }
 						if (descriptor)
 						{
@@ -599,7 +599,8 @@ public class TouchMatchSwipeControls: BoardControl {
     void ReadyForNextMove() {
 		Game.instance.readyForNextMove -= ReadyForNextMove;
 
-        if (phase != Phase.Idle) {
+        // An armed booster stays armed.
+        if (phase != Phase.Idle && phase != Phase.BoosterActive) {
             phase = Phase.AfterStep;
         } 
     }

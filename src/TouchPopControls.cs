@@ -255,6 +255,7 @@ public class TouchPopControls : BoardControl {
                     if (cell.visualData == null)
                     {
                         Debug.Log("Null Cell visual");
+                        phase = Phase.AfterStep; return;
                     }
 					// Touching a tile that is still falling or already acting sends the gesture to
 					// AfterStep, which waits for release before Idle accepts a new touch.
@@ -902,9 +903,9 @@ public class TouchPopControls : BoardControl {
     void ReadyForNextMove()
     {
         Game.instance.readyForNextMove -= ReadyForNextMove;
-        // A gesture that has already started or finished waiting is left alone; any other phase is
-        // sent to AfterStep to wait for release.
-        if (phase != Phase.Idle && phase != Phase.Swipe)
+        // A gesture that has already started (an armed booster, a swipe, drag or rotate) or finished
+        // waiting is left alone; any other phase is sent to AfterStep to wait for release.
+        if (phase != Phase.Idle && phase != Phase.Swipe && phase != Phase.Drag && phase != Phase.RotateSwipe && phase != Phase.BoosterActive)
         {
             phase = Phase.AfterStep;
         }

@@ -317,4 +317,44 @@ public class LevelPlayTests : BoardCase
             "click Button_Skip", "wait 1", "click Button_Settings");
         Assert.True(HUD.instance.settingsOpen);
     }
+
+    [Fact]
+    public void TouchingAPieceWithNoVisualDataIsIgnored()
+    {
+        Level1();
+        Cell cell = State.GetCell(3, 5, 1);
+        cell.visualData = null;
+        State.SetCell(3, 5, 1, cell);
+        PlayerKit.Run("tap 3 5", "wait 1");
+        Assert.Empty(Engine.Errors);
+        Assert.Equal(0, State.goal.stepsMoved);
+    }
+
+    [Fact]
+    public void ASuperCandyEffectEndsWhenAGoalHasNoPiece()
+    {
+        Level1();
+        CellDescriptor source = Game.instance.descriptors[State.GetCell(3, 5, 1).id];
+        CellDescriptor goal = Game.instance.descriptors[State.GetCell(0, 0, 1).id];
+        // As a super candy does: the effect's manager, with a null goal for a cell that has no descriptor.
+        SuperCandyEffectManager manager = Object.Instantiate(LevelData.instance.superCandyEffect).GetComponent<SuperCandyEffectManager>();
+        bool done = false;
+        System.Collections.IEnumerator Activate()
+        {
+            yield return source.StartCoroutine(manager.DoSuperCandyEffect(source, new[] { goal, null }));
+            done = true;
+        }
+        source.StartCoroutine(Activate());
+        PlayerKit.Run("wait 3");
+        Assert.True(done);
+    }
+
+    [Fact]
+    public void AnExplosionReachesOnlyTheEffectsManagerOfTheOpenLevel()
+    {
+        Level1();
+        PlayerKit.Run("click Button_Settings", "click Button_Back", "wait 7", "click Buttons_Levels_Lv1", "wait 1", "click Button_Play", "wait 10");
+        System.Delegate listener = Assert.Single(CellDescriptor.onExplode.GetInvocationList());
+        Assert.Same(Object.FindObjectOfType<EffectsManager>(), listener.Target);
+    }
 }
