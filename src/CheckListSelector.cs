@@ -73,8 +73,14 @@ public class CheckListSelector : MonoBehaviour {
 		selected = new List<string>();
 		scrollspeedBuffer = new Queue<float>();
 		
-		StartCoroutine(DoSearch());
 		groupSelection = false;
+	}
+
+	/// <summary>
+	/// The search polling stops while the list's popup is hidden and starts again when it shows.
+	/// </summary>
+	void OnEnable() {
+		StartCoroutine(DoSearch());
 	}
 	
 	Camera cam;
@@ -360,7 +366,7 @@ public class CheckListSelector : MonoBehaviour {
 						}
 					}
 				}
-				lastSearch = searchTxt;
+				lastSearch = txt;
 				groupSelection = false;
 			}
 			

@@ -41,7 +41,7 @@ public class CreateButton : MonoBehaviour {
 	public void Create() {
 		
 		GameObject newObject = Instantiate(prefab, Vector3.zero, Quaternion.identity) as GameObject;
-		newObject.transform.SetParent(target);
+		newObject.transform.SetParent(target, false);
 		
 		// The wait gives the layout a moment to include the new child before the scroll view is
 		// reset to its left edge.

@@ -162,7 +162,7 @@ public class MapButton : MonoBehaviour {
 
 		if (unlockAnimation.completedLevel == level) {
 			if (unlockAnimation.unlockedLevel) {
-				if (unlockAnimation.fromStars > 0) {
+				if (unlockAnimation.fromStars == 0) {
 					SetState(ButtonState.Current);
 				} else {
 					SetState(ButtonState.Past);

@@ -123,7 +123,7 @@ public class MapHUD : Menu {
 	private void UpdateGemsCounter() {
 		if (isHidden) return;
 
-		if (EnergySystem.instance == null) {
+		if (UserManager.instance == null) {
 			return;
 		}
 

@@ -297,8 +297,9 @@ public class MapPanel : MonoBehaviour {
 	}
 
 	private IEnumerator DoWalk(int level) {
-		// Past the last level there is no avatar slot, so the avatar stays put.
-		if(level > numberOfLevels) {
+		// Past the last level there is no avatar slot, and without a user profile there is no
+		// avatar, so nothing walks.
+		if(level > numberOfLevels || me == null) {
 			yield break;
 			}
 		yield return true;
@@ -557,7 +558,7 @@ public class MapPanel : MonoBehaviour {
 			int lastUnlockedLevel = levelUsers.Key;
 			if(lastUnlockedLevel > 0) {
 				// A zero position counts as a missing button. Level 0 and below get no avatar.
-				if(GetButtonPosition(lastUnlockedLevel-1) != Vector3.zero) {
+				if(GetButtonPosition(lastUnlockedLevel) != Vector3.zero) {
 					friendAvatars.Add(factory.CreateAvatar(false, names, levelUsers.Value.ToArray(), lastUnlockedLevel));
 				} else {
 					Debug.LogWarning("Missing button for level " + lastUnlockedLevel);

@@ -102,7 +102,8 @@ public class MapWorld : MonoBehaviour {
 	}
 
 	public IEnumerator Setup() {
-		if(ready) {
+		// A world hidden while its Show waited loads nothing.
+		if(ready || !live) {
 			yield break;
 		}
 		if(worldPrefab == null) {
@@ -301,10 +302,10 @@ public class MapWorld : MonoBehaviour {
 	/// </summary>
 	public int FindClosestIndex(float y) {
 		int start = 0;
-		int end = elements.Count;
+		int end = elements.Count - 1;
 		int midd = elements.Count/2;
 
-		float endValue = yPositions[end-1];
+		float endValue = yPositions[end];
 
 		if(y > endValue) {
 			return elements.Count;

@@ -59,10 +59,10 @@ public class MapWorldGroup : MonoBehaviour {
         } else {
             // The first world added sets both markers; later worlds replace them only when they
             // reach further down or further up.
-            if (bottom.localPosition.y > world.bottom.position.y) {
+            if (bottom.position.y > world.bottom.position.y) {
                 bottom = world.bottom;
             }
-            if (top.localPosition.y < world.top.position.y) {
+            if (top.position.y < world.top.position.y) {
                 top = world.top;
             }
         }

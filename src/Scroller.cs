@@ -18,7 +18,7 @@ public class Scroller : MonoBehaviour
 			// Item i is placed at the template position plus i times offset; the template itself
 			// gets no listener.
 			GameObject go = (GameObject)Instantiate(itemGO, pos + offset * (float)i, Quaternion.identity);
-			go.transform.parent = gameObject.transform;
+			go.transform.SetParent(gameObject.transform, false);
 			go.transform.localScale = sca;
 			Button butt = go.GetComponent<Button> ();
 			// Copied per iteration so each listener keeps its own index.

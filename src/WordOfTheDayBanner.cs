@@ -50,15 +50,15 @@ public class WordOfTheDayBanner : Menu {
     public void UpdateLetters(){
         string word = DailyWordManager.GetInstance().GetWord();
 
+        if(letterRenderers == null){
+            return;
+        }
         // Collected letters get the full sprite, the others the empty sprite of the same letter.
         for(int i=0; i<word.Length; i++){
             if(DailyWordManager.GetInstance().IsLetterCollected(i)){
                 letterRenderers[i].sprite = SpritesLettersManager.GetInstance().GetFull(word[i]);
             }
             else{
-                if(letterRenderers == null){
-                    return;
-                }
                 letterRenderers[i].sprite = SpritesLettersManager.GetInstance().GetEmpty(word[i]);
             }
         }

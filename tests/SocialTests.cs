@@ -167,4 +167,16 @@ public class SocialTests : BoardCase
         Assert.Equal(new[] { "Life" }, RequestsTo("7301"));
         Assert.Empty(Engine.Errors);
     }
+
+    [Fact]
+    public void AReopenedFriendListKeepsItsGroupWithTheSearchAtItsPlaceholderWordAndStillSearches()
+    {
+        Device("7401", "Ann Alpha", "ann", "wait 2", "click Button_Connect", "wait 3");
+        Device("7402", "Bob Beta", "bob", "wait 2", "click Button_Connect", "wait 3", "click Button_Play", "wait 4", "click Button_X", "wait 1",
+            "click Button_Lives", "wait 1", "click Button_AskFriends_Full", "wait 1", "type InputField_Search ann", "wait 1",
+            "type InputField_Search Search", "wait 1", "click Button_X", "wait 1", "click Button_Lives", "wait 1", "click Button_AskFriends_Full", "wait 1");
+        Assert.True(GameObject.Find("Area_Friends").GetComponent<FriendListSelector>().InGroupSelection());
+        // The reopened list still searches.
+        Assert.DoesNotContain("gui button: Ann Alpha", PlayerKit.Run("type InputField_Search zed", "wait 1"));
+    }
 }
