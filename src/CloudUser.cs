@@ -82,13 +82,12 @@ public class CloudUser {
 	}
 	
 	/// <summary>
-	/// Each call adds the static handlers again, so repeated logins invoke the success and fail
-	/// callbacks several times.
+	/// Each call sets the agent's handlers anew, so a repeated login calls each callback once.
 	/// </summary>
 	public static void LogIn(string fbId,string token,Action<string> onSuccess,Action<string> onFail) {
 		Debug.Log("Cloud Log in");
-		FirebaseAgent.onLoginSuccess += OnLoginSuccess;
-		FirebaseAgent.onLoginFail += OnLoginFail;
+		FirebaseAgent.onLoginSuccess = OnLoginSuccess;
+		FirebaseAgent.onLoginFail = OnLoginFail;
 		authenticationError = false;
 		onLoginSuccess  = onSuccess ;
 		onLoginFail =  onFail;
@@ -97,10 +96,10 @@ public class CloudUser {
 			Debug.Log("new CloudUser");
 			currentUser = new CloudUser();
 		}
-		// Data handlers bind to the current user instance, which survives across logins unless
+		// Data handlers bind to the current user instance alone, which survives across logins unless
 		// LogOut clears it.
-		FirebaseAgent.onReceivedUserData += currentUser.OnReceivedUserData;	
-		FirebaseAgent.onReceivedScoresData += currentUser.OnReceivedScoresData;
+		FirebaseAgent.onReceivedUserData = currentUser.OnReceivedUserData;	
+		FirebaseAgent.onReceivedScoresData = currentUser.OnReceivedScoresData;
 		Debug.Log("Calling Agent Login");		
 		FirebaseAgent.Login(fbId,token);
 	}
@@ -120,8 +119,7 @@ public class CloudUser {
 	}
 	public void SaveUserToCloud(){
         if(ServerData.debugLog)		Debug.LogWarning("Save user to cloud");
-        if(!string.IsNullOrEmpty(token)){
-			// Sets the token key directly, so userData must already exist.
+        if(userData != null && !string.IsNullOrEmpty(token)){
 			userData["token"] = token;
 		}
 		SaveUserToCache();
@@ -146,9 +144,7 @@ public class CloudUser {
 		if(userData ==null){
 			userData = new Dictionary<string, object>();
 		}
-		// Comparison is by reference, so a boxed number equal in value to the stored one still
-		// counts as a change and is marked dirty.
-		if(userData.ContainsKey(key) && userData[key] == value) return;
+		if(userData.ContainsKey(key) && object.Equals(userData[key], value)) return;
 		userData[key] = value;
 		if(dirtyKeys == null) dirtyKeys = new List<string>();
 		// Keys are appended without a duplicate check, so a key set twice appears twice.
@@ -246,9 +242,8 @@ public class CloudUser {
                 
                 currentUser.scores = (Dictionary<string,object>) FirebaseMiniJSON.Json.Deserialize(Prefs.GetString("CachedCloudScores",string.Empty));
             }
-            if(!isLoggedIn){
-
-                // Throws if the cached record lacks fbid or token.
+            // A record cached without a token (or fbid) can't log in again.
+            if(!isLoggedIn && currentUser.userData.ContainsKey("fbid") && currentUser.userData.ContainsKey("token")){
                 LogIn(currentUser.userData["fbid"].ToString(),currentUser.userData["token"].ToString(),OnCloudLoginSuccess,OnCloudLoginFail);
             }
 		}

@@ -10,6 +10,7 @@ using System.Collections.Generic;
 public class FBMetricsService : MetricsServiceBase
 {
     static readonly string LEVEL_START = "level_start";
+    static readonly string LEVEL_COMPLETE = "level_complete";
     static readonly string LEVEL_FAIL = "level_fail";
     static readonly string PLAY_ON = "play_on";
     static readonly string OUT_OF_LIVES = "out_of_lives";
@@ -111,9 +112,7 @@ public class FBMetricsService : MetricsServiceBase
             { "level_num", level.ToString()},
             { "progression", LevelPersistence.GetInstance().progression},
         };
-        // Completion is logged under the level_start event name, so on this service it is told
-        // apart from a start only by its extra stars and game_type parameters.
-        FB.LogAppEvent(LEVEL_START, parameters: eventParams);
+        FB.LogAppEvent(LEVEL_COMPLETE, parameters: eventParams);
     }
 
     public override void NotifyLevelRestart(string path, int level)

@@ -43,15 +43,16 @@ public class FirebaseAgent {
         
         this.fbid = fbid;
         Debug.Log("Calll FIII");
-        // This reference serves only for authentication; on success it is replaced by one pointing
-        // at the user's own node.
-        userFirebase = Firebase.CreateNew(firebaseURL);
+        // This reference serves only for authentication; on success userFirebase points at the
+        // user's own node.
+        IFirebase authFirebase = Firebase.CreateNew(firebaseURL);
         Debug.Log("CallAuthWithOAuthToken");
-        userFirebase.AuthWithOAuthToken("facebook",token,OnLoginSuccess,OnLoginFail);
+        authFirebase.AuthWithOAuthToken("facebook",token,OnLoginSuccess,OnLoginFail);
 	}
 	public void OnLoginSuccess(AuthData auth){
         if(ServerData.debugLog) Debug.Log("auth success!!" + auth.Uid);
         authData = auth;
+        UnregistedDelegates();
         // Records are keyed by "fb:" plus the Facebook id, for example "/users/fb:123".
         userFirebase = Firebase.CreateNew(firebaseURL+"/users/fb:"+fbid);
         scoresFirebase = Firebase.CreateNew(firebaseURL+"/scores/fb:"+fbid);

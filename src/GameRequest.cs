@@ -63,7 +63,7 @@ public class GameRequest {
     public enum RequestType { Life, RequestLife,Invite, None }
 
 	public override string ToString(){		
-		return string.Format("From " + name + "  " +  type.ToString()+ " at "+ time.ToString());
+		return string.Format("From {0}  {1} at {2}", name, type, time);
 	}
 
 	/// <summary>

@@ -100,20 +100,23 @@ public class GameRequestGroup
 				case GameRequest.RequestType.Life:
 				case GameRequest.RequestType.None:
 						List<string> ids = new List<string> ();
+						List<string> senders = new List<string> ();
 						foreach (GameRequest request in requests) {
 								if (EnergySystem.instance.GetEnergy ()) {
 										request.used = true;
 										ids.Add (request.id);
+										if (request.fbRequest && !senders.Contains (request.fbId)) {
+												senders.Add (request.fbId);
+										}
                                 }
                                 else {
 										break;
 								}
 						}
-						// Deletes and replies cover only the claimed ids, but SendLife still goes
-						// to every sender in the group.
+						// Deletes and replies cover only the claimed requests.
 						if (ids.Count > 0) {
 								UserManager.instance.DeleteRequests (ids.ToArray ());
-								UserManager.instance.SendLife (fbIds);
+								UserManager.instance.SendLife (senders.ToArray ());
 								MetricsManager.GetInstance ().NotifyGetLives (ids.Count, "Group Request");
 						}
 						break;

@@ -27,14 +27,19 @@ public class MetricsManager : MonoBehaviour {
         return instance;
     }
     private void Awake() {
-        // A later instance always takes over the static reference, so when a configured manager is
-        // placed in a scene it replaces any lazily created one. The replaced object is not
-        // destroyed.
+        // A configured manager placed in a scene replaces any lazily created one (which is not
+        // destroyed); a second configured one, from its scene loaded again, is destroyed.
+        if (instance != null && instance != this && instance.metricsServices != null)
+        {
+            Destroy(gameObject);
+            return;
+        }
         instance = this;
     }
 
     void Start()
     {
+        if (instance != this) return;
         if (ServerData.debugLog) Debug.Log("Start MM");
 
         if (ServerData.instance != null) Debug.Log("Metrics Maanager " + ServerData.instance.suffix);

@@ -322,9 +322,7 @@ public class UAMetricsService : MetricsServiceBase{
               new Dictionary<string, object>()
               {
               };
-        // Spending a life is sent under the event name "BuyLives", the same name NotifyBuyLives
-        // uses, and with an empty payload.
-        Analytics.CustomEvent("BuyLives", customData);
+        Analytics.CustomEvent("SpendLife", customData);
     }
 
     public override void NotifyGetGems(int amount, string itemType, string itemId)

@@ -66,9 +66,11 @@ public class ProfilePicsManager : MonoBehaviour
 				}
 				WWW url = new WWW (GetProfilePicURL (fbId, "normal"));
 				yield return url;
-				// Unlike the Friend overload, errors are not checked, so a failed download is
-				// cached too.
-				textures [fbId] = url.texture;
+				// Unlike the Friend overload, a failed download is still handed on, but it is not
+				// cached, so a later call tries again.
+				if (string.IsNullOrEmpty (url.error)) {
+						textures [fbId] = url.texture;
+				}
 				callback (url.texture);
 		}
 

@@ -407,6 +407,7 @@ public class ServerData : MonoBehaviour
 
         if (levelPacksForSale.Count > 0)
             return levelPacksForSale;
+        levelPacksForSale = null;
         return null;
     }
 
@@ -496,16 +497,16 @@ public class ServerData : MonoBehaviour
             {
 				if(debugLog)
 				Debug.Log(www.text);
-				// The decoded result replaces settings even when decoding fails, so a bad download
-				// leaves settings null until the next good response.
-				settings = (Hashtable)MiniJSON.jsonDecode(www.text);
+				// Only a decoded file replaces settings; a bad download keeps the ones in use.
+				Hashtable decoded = (Hashtable)MiniJSON.jsonDecode(www.text);
 
-				if(settings == null) {
+				if(decoded == null) {
 					if(debugLog)
 						Debug.Log("Error getting settings");
 				}
 				else
 				{
+					settings = decoded;
                     // Cache the settings to PlayerPrefs
                     cachedSettingsJson = www.text;
 					if(settings.ContainsKey("DownForMaintenance"))

@@ -601,10 +601,12 @@ public class WinLosePopup : Menu
     private void OnFBLoginFail(){
         UserManager.instance.onFBLogin -= OnFBLogin;
         UserManager.instance.onFBLoginFail -= OnFBLoginFail;
+        UserManager.instance.onSwitchFBUser -= OnSwitchUser;
     }
     private void OnFBLogin(){
         UserManager.instance.onFBLogin -= OnFBLogin;
         UserManager.instance.onFBLoginFail -= OnFBLoginFail;
+        UserManager.instance.onSwitchFBUser -= OnSwitchUser;
     }
 
     public void Button_InviteClick(){

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -186,6 +187,7 @@ public class MetricsTests : BoardCase
         Assert.Contains("level_start {fb_level=L:L_0003, level_num=3, progression=2}", FB.LoggedEvents);
         Assert.Contains("CustomEvent LevelStart level=L_0003 version=L_0003:L", UA);
         Assert.Contains("resource GAResourceFlowTypeSink | Life | 1 | Game | Start", GA);
+        Assert.Equal(new[] { "CustomEvent SpendLife" }, UA.Where(e => e.Contains("Life")));   // not a bought life
         LastMove();
         int price = ServerData.instance.GetGemsPriceExtraSteps(), attempt = LevelPersistence.GetInstance().Attempts(3);
         Play("click Button_PlayOn; wait 1");
@@ -212,7 +214,7 @@ public class MetricsTests : BoardCase
         Goal goal = Game.instance.board.state.goal;
         Assert.True(goal.goalsCompleted);
         Assert.Contains("progression GAProgressionStatusComplete | 0002 | L | " + goal.GetGameType() + " | score " + goal.stars, GA);
-        Assert.Contains("level_start {fb_level=L:L_0002, stars=" + goal.stars + ", game_type=" + goal.GetGameType() + ", level_num=2, progression=2}", FB.LoggedEvents);
+        Assert.Contains("level_complete {fb_level=L:L_0002, stars=" + goal.stars + ", game_type=" + goal.GetGameType() + ", level_num=2, progression=2}", FB.LoggedEvents);
         Assert.Contains("CustomEvent LevelComplete level=L_0002 version=L_0002:L stars=" + goal.stars + " gameType=" + goal.GetGameType(), UA);
     }
 
@@ -233,5 +235,26 @@ public class MetricsTests : BoardCase
         Assert.Contains("resource GAResourceFlowTypeSource | Cross | 3 | Gems | 3-L", GA);
         Assert.Contains("fb_mobile_spent_credits {item=Cross, amount=3, price=15, progression=2}", FB.LoggedEvents);
         Assert.Contains("CustomEvent BuyBooster booster=Cross boosterAmount=3 gems=15", UA);
+    }
+
+    [Fact]
+    public void SettingsThatDoNotDecodeKeepTheOnesInUse()
+    {
+        string bad = Path.Combine(Path.GetTempPath(), "bad-settings-" + Path.GetRandomFileName());
+        File.WriteAllText(bad, "<html>502 Bad Gateway</html>");
+        Hashtable local = LocalSettings.GetSettings();
+        object url = local["SettingsURL"];
+        local["SettingsURL"] = new Uri(bad).AbsoluteUri;
+        try
+        {
+            Map();
+            Assert.NotNull(ServerData.settings);
+            Assert.Contains("<Buttons_Levels_Lv1 Current>", Player.Screenshot());
+        }
+        finally
+        {
+            local["SettingsURL"] = url;
+            File.Delete(bad);
+        }
     }
 }

@@ -167,4 +167,53 @@ public class SocialTests : BoardCase
         Assert.Equal(new[] { "Life" }, RequestsTo("7301"));
         Assert.Empty(Engine.Errors);
     }
+
+    [Fact]
+    public void ACachedAccountWhoseCloudLoginFailsWritesNothingOverOtherRecords()
+    {
+        Device("7501", "Ann Alpha", "ann", "wait 2", "click Button_Connect", "wait 3");
+        Device("7502", "Bob Beta", "bob", "wait 2");
+        Prefs.SetString("CachedCloudUser", "{\"fbid\":\"7502\",\"token\":\"expired\"}");
+        Application.internetReachability = NetworkReachability.NotReachable;
+        PlayerKit.Run("click Button_Play", "wait 4");
+        Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+        Prime31.GoogleIAB.SimulateSuccessForTest("gems_pack_03");
+        PlayerKit.Run("click Button_X", "wait 1", "click Button_Gems", "wait 1", "click Button_Buy", "wait 1");
+        Assert.Contains("fb:7501", File.ReadAllText(Frozen.Firebase.StorePath));
+    }
+
+    [Fact]
+    public void LoggingInAgainHearsEachCloudUpdateOnce()
+    {
+        Device("7601", "Ann Alpha", "ann", "wait 2", "click Button_Connect", "wait 3", "click Button_Disconnect", "wait 1", "click Button_Connect", "wait 3");
+        int heard = 0;
+        CloudUser.onReceivedUserData += () => heard++;
+        UserManager.instance.me.UseBooster(Booster.BoosterType.Cross);
+        UserManager.instance.SaveUserDataAndScoresOnCloud();
+        PlayerKit.Run("wait 1");
+        Assert.Equal(1, heard);
+    }
+
+    [Fact]
+    public void AUserWhoseCloudRecordWentCanStillBeSaved()
+    {
+        Device("7701", "Ann Alpha", "ann", "wait 2", "click Button_Connect", "wait 3");
+        File.WriteAllText(Frozen.Firebase.StorePath, "{}");
+        PlayerKit.Run("wait 1");
+        Assert.Null(CloudUser.currentUser.userData);
+        Assert.Null(Record.Exception(() => CloudUser.currentUser.SaveUserToCloud()));
+    }
+
+    [Fact]
+    public void ACachedAccountWithoutATokenIsRestoredOfflineWithoutAFault()
+    {
+        Device("7801", "Ann Alpha", "ann", "wait 2");
+        Prefs.SetString("CachedCloudUser", "{\"fbid\":\"7801\",\"gems\":7}");
+        Application.internetReachability = NetworkReachability.NotReachable;
+        var log = new StringWriter();
+        Engine.Log = log;
+        PlayerKit.Run("click Button_Play", "wait 4");
+        Assert.Equal("7801", CloudUser.currentUser.userData["fbid"]);
+        Assert.DoesNotContain("not usable", log.ToString());
+    }
 }
