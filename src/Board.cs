@@ -407,7 +407,7 @@ public class Board {
         DateTime startNormal = System.DateTime.Now;
         // The feeder is reseeded before each run so both boards get the same pieces, and again at
         // the end.
-        BoardFeeder.GetInstance().CreateRandoms(seed, sourceState.width);
+        BoardFeeder.GetInstance().CreateRandoms(seed, Mathf.Max(sourceState.width, sourceState.height));
         while (boardNormal.Iterate(0))
         {
            normalIters++;
@@ -416,7 +416,7 @@ public class Board {
         Debug.LogWarning("Normal : " + normalIters + " iterations   Time: " + (endNormal - startNormal).TotalSeconds + "   per iteration " + ((endNormal - startNormal).TotalSeconds / normalIters).ToString("0.00000"));
 
         DateTime startFaster = System.DateTime.Now;
-        BoardFeeder.GetInstance().CreateRandoms(seed, sourceState.width);
+        BoardFeeder.GetInstance().CreateRandoms(seed, Mathf.Max(sourceState.width, sourceState.height));
 
         while (boardFaster.Iterate(0))
         {
@@ -429,7 +429,7 @@ public class Board {
         double deltaTicks = (endNormal - startNormal).TotalSeconds - (endFaster - startFaster).TotalSeconds;
         Debug.LogWarning("Match Score : " + score + "    Time delta: " + deltaTicks.ToString("0.00000"));
         
-        BoardFeeder.GetInstance().CreateRandoms(seed, sourceState.width);
+        BoardFeeder.GetInstance().CreateRandoms(seed, Mathf.Max(sourceState.width, sourceState.height));
 
         return score == 100;
     }

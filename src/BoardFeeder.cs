@@ -79,7 +79,7 @@ public class BoardFeeder : MonoBehaviour
 		// started.
 		if (state.random)
 		{
-			CreateRandoms(Random.Range(0, 10000), state.width);
+			CreateRandoms(Random.Range(0, 10000), Mathf.Max(state.width, state.height));
 			return;
 		}
 		// The thread shares the randoms array with this component; read it only after ready is

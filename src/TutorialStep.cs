@@ -126,7 +126,7 @@ public class TutorialStep : MonoBehaviour
 
     public void SetSeed()
     {
-        BoardFeeder.GetInstance().SetSeed(seed, Game.instance.board.state.width);
+        BoardFeeder.GetInstance().SetSeed(seed, Mathf.Max(Game.instance.board.state.width, Game.instance.board.state.height));
     }
 
     public bool InSwipeZoneViewPort(Vector3 viewportPosition)
