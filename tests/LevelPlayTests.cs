@@ -339,7 +339,7 @@ public class LevelPlayTests : BoardCase
         PlayerKit.Run("wait 0.1");
         tutorializer.Load(ServerData.gameType.ToString(), 2);
         Assert.True(tutorializer.tutorialSetup != null);
-        Assert.Contains(Game.instance.readyForNextMove.GetInvocationList(), d => d.Target == tutorializer);
+        Assert.Contains(Game.instance.readyForNextMove.GetInvocationList(), d => ReferenceEquals(d.Target, tutorializer));
     }
 
     [Fact]
