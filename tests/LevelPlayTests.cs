@@ -366,11 +366,8 @@ public class LevelPlayTests : BoardCase
     {
         Level1();
         LastMove();
-        PlayerKit.Run("click Button_X", "wait 2");
-        var log = new System.IO.StringWriter();
-        Engine.Log = log;
-        PlayerKit.Run("click Button_Retry", "wait 10", "click Button_Skip", "wait 1");
-        Assert.DoesNotContain("Exception", log.ToString());
+        PlayerKit.Run("click Button_X", "wait 2", "click Button_Retry", "wait 10", "click Button_Skip", "wait 1");
+        Assert.Empty(Engine.Errors);
         Assert.False(Game.instance.tutorializer.tutorialActive);
     }
 
